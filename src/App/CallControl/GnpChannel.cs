@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CallControlSupport;
+using Fenlario.NET.Sdk.Comm;
+using Fenlario.NET.Sdk.DTOs.Events;
+using Fenlario.NET.Sdk.ToolsAndHelpers;
+
+namespace App.CallControl
+{
+    internal partial class GnpChannel : IObservableRequestor
+    {
+        /// <summary>
+        /// Packet flags used by Post when the caller passes null options.
+        /// </summary>
+        private readonly ReportFlags defaultOptions;
+
+        private readonly IObservable<GnpPacket> packets;
+        /// <summary>
+        /// Only parsed packets whose type is zero; ParsePackets and WhereTypeIsZero are extensions
+        /// whose filtering is not shown here.
+        /// </summary>
+        private readonly IObservable<GnpPacket> events;
+
+        /// <summary>
+        /// Wraps from 255 back to 0 as a byte, so sequence numbers repeat after 256 packets.
+        /// </summary>
+        private byte sequence;
+        private readonly IHidChannel hidChannel;
+
+        /// <summary>
+        /// Pending commands; the head (index 0) is the one currently running and stays in the list
+        /// until its completion handler runs.
+        /// </summary>
+        private readonly List<Action<PacketHandler, IObservable<GnpPacket>, CompletionHandler>> queue =
+            new List<Action<PacketHandler, IObservable<GnpPacket>, CompletionHandler>>();
+
+        private readonly IKeyValueStore store;
+        /// <summary>
+        /// Key under which the shared lock token is read and written back in the store.
+        /// </summary>
+        private readonly string storeKey;
+
+        public GnpChannel(IHidChannel channel, IKeyValueStore keyValueStore, string key, ReportFlags options, byte initialSequence = 0)
+        {
+            hidChannel = channel;
+            store = keyValueStore;
+            storeKey = key;
+            defaultOptions = options;
+            packets = hidChannel.Input.ParsePackets();
+            events = packets.WhereTypeIsZero();
+            sequence = initialSequence;
+        }
+
+        public ReportFlags Options => defaultOptions;
+
+        public IObservable<GnpPacket> Events => events;
+
+        internal byte GetSequence()
+        {
+            return sequence;
+        }
+
+        /// <summary>
+        /// Checks for the vendor output report (usage page 0xFF00, usage 1) that SendPacket writes
+        /// to.
+        /// </summary>
+        public static bool HasGnpDescriptor(IHidChannel channel)
+        {
+            return channel.FindDescriptor(0xFF00, 1, ReportType.Output) != null;
+        }
+
+        /// <summary>
+        /// Returns the current value, then advances it, so the first call yields the initial
+        /// sequence.
+        /// </summary>
+        private int NextSequence()
+        {
+            var partId = (int)sequence;
+            sequence++;
+            return partId;
+        }
+
+        /// <summary>
+        /// Only the first command into an empty queue asks for the token; later ones wait until the
+        /// running command's OnDone requests it again.
+        /// </summary>
+        private void Enqueue(Action<PacketHandler, IObservable<GnpPacket>, CompletionHandler> command)
+        {
+            queue.Add(command);
+            if (queue.Count > 1)
+            {
+                return;
+            }
+
+            RequestToken();
+        }
+
+        private void RequestToken()
+        {
+            store.Read(storeKey).Subscribe(OnToken);
+        }
+
+        /// <summary>
+        /// The packet is built now, so the encoder runs at call time even though sending waits for
+        /// the token.
+        /// </summary>
+        public void Post<E>(IEncoder<E> encoder, E value, ReportFlags? options)
+        {
+            var packet = new GnpPacket(
+                options ?? Options,
+                0,
+                0,
+                encoder.Index,
+                encoder.Channel,
+                encoder.Encoder(value),
+                0);
+
+            // A post expects no response: it sends once and completes at once, ignoring the packet
+            // stream.
+            void helper(PacketHandler consumerOnc, IObservable<GnpPacket> observable, CompletionHandler producerOnDone)
+            {
+                consumerOnc(packet);
+                producerOnDone();
+            }
+
+            Enqueue(helper);
+        }
+
+        /// <summary>
+        /// Runs the head command while holding the token; OnDone must be called exactly once to
+        /// release it and start the next command.
+        /// </summary>
+        private void OnToken(string token)
+        {
+            void OnDone()
+            {
+                // Writes the token back first so the lock is released before the next request
+                // reads it.
+                store.Write(storeKey, token);
+
+                // Count is checked before RemoveAt, so "more than one" means another command waits
+                // behind the finishing head.
+                if (queue.Count > 1)
+                {
+                    RequestToken();
+                }
+
+                if (queue.Count > 0)
+                {
+                    queue.RemoveAt(0);
+                }
+            }
+
+            // A token that arrives with an empty queue is neither used nor written back.
+            if (queue.Count > 0)
+            {
+                Action<PacketHandler, IObservable<GnpPacket>, CompletionHandler> doCmd = queue[0];
+
+                doCmd(SendPacket, packets, OnDone);
+            }
+        }
+
+        private void SendPacket(GnpPacket packet)
+        {
+            // Looked up on every send, so a device without the vendor output report throws here
+            // rather than at construction.
+            var hidUsage = hidChannel.FindDescriptor(0xFF00, 1, ReportType.Output);
+            if (hidUsage == null)
+            {
+                throw new FenlarioException("Cannot send GNP packets to this device.", ErrorType.DeviceError);
+            }
+
+            var reportSize = hidUsage.ReportSize;
+
+            var pdu = PacketSerializer.Serialize(packet);
+            var length = pdu.Length;
+
+            // The packet is split into report-sized chunks; for a 70-byte PDU and 32-byte reports,
+            // chunks of 32, 32 and 6 are sent in order.
+            var startIndex = 0;
+            // do-while sends one empty report for a zero-length PDU.
+            do
+            {
+                var chunkLength = Math.Min(length - startIndex, reportSize);
+                var bytes = pdu.Skip(startIndex).Take(chunkLength).ToArray();
+                startIndex += bytes.Length;
+
+                hidChannel.Output(0xFF00, 1, bytes);
+
+            } while (startIndex < length);
+        }
+
+        private delegate void PacketHandler(GnpPacket packet);
+        private delegate void CompletionHandler();
+    }
+}

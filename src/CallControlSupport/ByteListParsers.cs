@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Fenlario.NET.Sdk.ToolsAndHelpers;
+
+namespace CallControlSupport
+{
+    /// <summary>
+    /// Parsers for responses whose payload is a length byte followed by one byte per item.
+    /// </summary>
+    internal static class ByteListParsers
+    {
+        public static Func<GnpPacket, List<O>> ToByteList<O>(Func<byte, O> converter)
+        {
+            List<O> helper(GnpPacket x)
+            {
+                // Throws before reading items when the declared count is zero or exceeds the bytes
+                // received.
+                ValidateLength(x);
+
+                // Skips the length byte, but maps every remaining byte, including any beyond the
+                // declared count.
+                return x.GetPayload()
+                    .Skip(1)
+                    .Select(converter)
+                    .ToList();
+            }
+
+            return helper;
+        }
+
+        /// <summary>
+        /// Payload byte 0 is the declared length; it must be at least 1 and no larger than the
+        /// remaining bytes. An empty payload throws IndexOutOfRangeException.
+        /// </summary>
+        public static void ValidateLength(GnpPacket x)
+        {
+            int packetPayloadLength = x.GetPayload()[0];
+            int responsePayloadLength = x.GetPayload().Length - 1;
+
+            if (packetPayloadLength < 1 || responsePayloadLength < packetPayloadLength)
+            {
+                throw new FenlarioException(
+                    $"Invalid response. Expected length: {packetPayloadLength}, actual: {responsePayloadLength}",
+                    ErrorType.DeviceError);
+            }
+        }
+    }
+}

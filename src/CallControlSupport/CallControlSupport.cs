@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.Reactive.Linq;
+using CallControlSupport;
+using Fenlario.NET.Sdk.Comm;
+using Fenlario.NET.Sdk.DTOs.Events;
+
+namespace CallControlSupport
+{
+    internal static class FeatureReportDetector
+    {
+        /// <summary>
+        /// Every ErrorCode that can be read must have an entry here, or the lookup in
+        /// SwitchLineToState throws KeyNotFoundException.
+        /// </summary>
+        private static readonly Dictionary<ErrorCode, ConnectionState> lines = new Dictionary<ErrorCode, ConnectionState>
+        {
+            {ErrorCode.Code7, ConnectionState.Connected},
+            {ErrorCode.Code1, ConnectionState.Connected},
+            {ErrorCode.Code2, ConnectionState.Connected},
+            {ErrorCode.Code3, ConnectionState.Connected},
+            {ErrorCode.Code5, ConnectionState.Connected},
+            {ErrorCode.Code6, ConnectionState.Connected},
+            {ErrorCode.Code10, ConnectionState.Connected},
+            {ErrorCode.Code11, ConnectionState.Connected},
+            {ErrorCode.Code12, ConnectionState.Connected},
+            {ErrorCode.None, ConnectionState.Disconnected},
+            {ErrorCode.Code4, ConnectionState.Disconnected},
+            {ErrorCode.Unknown, ConnectionState.Disconnected},
+            {ErrorCode.Code9, ConnectionState.Connecting},
+            {ErrorCode.Code8, ConnectionState.Connecting},
+        };
+
+        public static IObservable<bool> ProbeFeatureReport(IHidChannel hidChannel, IObservableRequestor session)
+        {
+            // Devices that expose this feature report are switched by writing 1 and reading it
+            // back. All others fall back to the line-state commands.
+            var descr = hidChannel.FindDescriptor(0xFF30, 0xFFFF, ReportType.Feature);
+            if (descr != null)
+                return Observable.Defer(() =>
+                {
+                    hidChannel.SetFeatureReport(descr.UsagePage, descr.Usage, 1);
+                    return hidChannel.GetFeatureReport(descr.UsagePage, descr.Usage).Select(it => it == 1);
+                });
+
+            return SwitchLineToState(session, ConnectionState.Connected);
+        }
+
+        private static IObservable<bool> SwitchLineToState(IObservableRequestor session, ConnectionState lineState)
+        {
+            // Example: with Connected as the target, Code7 or Code1 match but Code9 does not.
+            bool IsInLineState(ErrorCode x) => lines[x] == lineState;
+
+            var lineIsInState = session.Query<ErrorCode>(CommandDefinitions.ReadWriteFlagCommand, null, 2500).Select(IsInLineState);
+
+            // If no supported code maps to the target state, Find yields default(ErrorCode), which
+            // is still sent.
+            ErrorCode NextState(List<ErrorCode> supported) => supported.Find(IsInLineState);
+
+            IObservable<bool> DoSet(ErrorCode lineStatus) => session.Send<ErrorCode>(CommandDefinitions.ReadWriteFlagCommand, lineStatus, null, 2500);
+
+            var requestLines = Observable.Defer(() =>
+                session.Query<List<ErrorCode>>(CommandDefinitions.SupportedFeatures, null, 2500)
+                       .Select(NextState)
+                       .Select(DoSet)
+                       .Switch()
+                       .Catch(Observable.Return(false)));
+
+            // Reports true at once when the line is already in the target state; otherwise asks to
+            // switch it.
+            var retval = ObservableOperators.SwitchOnCondition(lineIsInState, Observable.Return(true), requestLines);
+
+            return retval;
+        }
+    }
+}
+
+namespace App.CallControl
+{
+    /// <summary>
+    /// Only events from the configured source pass through. Every request uses that source, and the
+    /// source argument the caller passes is ignored.
+    /// </summary>
+    internal class FilteredDeviceEventSource : IObservableRequestor
+    {
+        private readonly ReportFlags _options;
+        private readonly IObservable<GnpPacket> _events;
+        private readonly IObservableRequestor _inner;
+
+        public ReportFlags Options => _options;
+
+        public IObservable<GnpPacket> Events => _events;
+
+        public FilteredDeviceEventSource(IObservableRequestor inner, ReportFlags options)
+        {
+            _inner = inner;
+            _options = options;
+            _events = _inner.Events.Where(IsFromSource);
+        }
+
+        public void Post<E>(IEncoder<E> apdu, E p, ReportFlags? _) => _inner.Post<E>(apdu, p, Options);
+
+        public IObservable<R> Query<R>(IProjection<R> apdu, ReportFlags? _, int timeOut = 2500) => _inner.Query<R>(apdu, Options, timeOut);
+
+        public IObservable<R> QueryWith<R, W>(IReadWriteCommand<R, W> apdu, W payload, ReportFlags? _, int timeOut = 2500) => _inner.QueryWith<R, W>(apdu, payload, Options, timeOut);
+
+        public IObservable<bool> Send<W>(IEncoder<W> apdu, W payload, ReportFlags? _, int timeOut = 2500) => _inner.Send<W>(apdu, payload, Options, timeOut);
+
+        private bool IsFromSource(GnpPacket packet) => packet.GetSource() == Options;
+    }
+}

@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using App.CallControl;
+using Implementation;
+using Fenlario.NET.Sdk.Core.Types;
+
+namespace CallControlSupport
+{
+    internal static class CommandDefinitions
+    {
+        /// <summary>
+        /// The encoder ignores its argument and always sends the same two bytes.
+        /// </summary>
+        internal static readonly IEncoder<int[]> ConfigWrite =
+            new WriteCommand<int[]>(ReportKind.Configuration, ResponseCode.Text, a => new byte[] { 0x05, 0x00 });
+
+        /// <summary>
+        /// Each response byte after the length prefix is cast to ErrorCode.
+        /// </summary>
+        internal static readonly IProjection<List<ErrorCode>> SupportedFeatures =
+            new ReadCommand<List<ErrorCode>>(ReportKind.Read, ResponseCode.SupportedFeatures, ByteListParsers.ToByteList(a => (ErrorCode)a));
+
+        public static readonly IProjection<DeviceType> DeviceTypeCommand =
+            new ReadCommand<DeviceType>(ReportKind.Read, ResponseCode.Type, a =>
+            {
+                // Requires a declared length of at least 1 so that payload[1] exists.
+                ByteListParsers.ValidateLength(a);
+                var payload = a.GetPayload();
+                return (DeviceType)payload[1];
+            });
+
+        public static readonly IProjection<string> StringReadCommand =
+            new ReadCommand<string>(ReportKind.Read, ResponseCode.StringValue, StringCodec.ReadString);
+
+        public static readonly IProjection<int> IntReadCommand =
+            new ReadCommand<int>(ReportKind.Read, ResponseCode.IntValue, IntCodec.ReadUInt16);
+
+        /// <summary>
+        /// Reads the flag from payload byte 0 without a length prefix, and writes it back as a
+        /// single byte.
+        /// </summary>
+        internal static readonly IReadWriteCommand<ErrorCode, ErrorCode>
+            ReadWriteFlagCommand = new ReadWriteCommand<ErrorCode, ErrorCode>(ReportKind.ReadWrite, ResponseCode.Flag, a => (ErrorCode)a.GetPayload()[0], a => new[] { (byte)a });
+
+        /// <summary>
+        /// Shares ResponseCode.Type with DeviceTypeCommand but returns the packet source instead of
+        /// the payload.
+        /// </summary>
+        public static readonly IProjection<ReportFlags> DeviceCodeCommand =
+            new ReadCommand<ReportFlags>(ReportKind.Read, ResponseCode.Type, a => a.GetSource());
+
+        public static readonly IProjection<string> TextCommand =
+            new ReadCommand<string>(ReportKind.Read, ResponseCode.Text, StringCodec.ReadString);
+    }
+}

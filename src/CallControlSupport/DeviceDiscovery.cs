@@ -1,0 +1,191 @@
+using System;
+using System.Reactive;
+using System.Reactive.Linq;
+using ConnectionModels;
+using Implementation;
+using Fenlario.NET.Sdk.Comm;
+using Fenlario.NET.Sdk.Core;
+using Fenlario.NET.Sdk.Core.Types;
+
+namespace CallControlSupport
+{
+    /// <summary>
+    /// Turns attached connections into device records and publishes each newly seen device once.
+    /// Later connections of a known device are attached to that device.
+    /// </summary>
+    internal class DeviceDiscovery
+    {
+        private readonly DeviceRegistry _currentDevices;
+        private readonly ILogEventStream _reporter;
+        private readonly DisconnectableCollection<IDevice> _addableCollection;
+
+        public DisconnectableCollection<IDevice> Devices => _addableCollection;
+
+
+        /// <summary>
+        /// Every filter below reads _currentDevices lazily when an event arrives. The field is
+        /// assigned at the end of the constructor, before anything subscribes.
+        /// </summary>
+        public DeviceDiscovery(IObservable<AttachedConnection> deviceData,
+            ILogEventStream reporter)
+        {
+            _reporter = reporter;
+
+            // Filter out connections we know already about and search the others for child devices
+
+            var devicesNewToSdk = deviceData
+                .Where((data) => !_currentDevices.HasConnection(data.Connection.Id))
+                .SelectMany((data) => SearchChildDevices(data));
+
+            // devicesNewToSdk is cold, so each of the two filters below subscribes to it
+            // separately and runs SearchChildDevices again for every attachment.
+            var sourceOfNewTopLevelDevices = devicesNewToSdk.Where(DeviceIsNew);
+
+            var connectionsOfExistingDevices = devicesNewToSdk.Where(DeviceIsExisting)
+                .Select(AddConnectionToDevice);
+
+            // Each new device receives the stream of connections of existing devices so that it
+            // can pick up its own secondary connections.
+            var deviceSource =
+                sourceOfNewTopLevelDevices.Select((connectionData) => CreateNewDevice(connectionData, connectionsOfExistingDevices, _reporter));
+
+            _currentDevices = new DeviceRegistry(deviceSource, _reporter);
+            _addableCollection = _currentDevices.Devices;
+        }
+
+        private IObservable<ConnectionRecord> SearchChildDevices(AttachedConnection parentData)
+        {
+            var productName = parentData.ConnectionInfo.NameObservable;
+            var productId = parentData.ConnectionInfo.PidObservable;
+            var serialNumber = parentData.ConnectionInfo.SerialObservable;
+
+            var disconnectedEvents = parentData.Connection.OnDisconnect;
+
+            // A disconnect is turned into an error so that Amb below drops a lookup still pending
+            // when the parent goes away.
+            var thisDeviceShouldDisconnect = disconnectedEvents
+                .SelectMany((result) =>
+                    Observable.Throw<AttachedDevice>(new Exception(
+                        $"Connection with ID {parentData.Connection.Id} disconnected")));
+
+            // Waits for name, pid and serial together. Only the pid comes from the child, while
+            // vid, transport and descriptor come from the parent.
+            var disconnectResult = ObservableEx.Zip(productName, productId, serialNumber)
+                .Select((result) =>
+                {
+                    var (name, pid, snr) = result;
+                    var device = new AttachedDevice()
+                    {
+                        Name = name,
+                        Pid = pid,
+                        SerialNumber = snr,
+                        Vid = parentData.ConnectionInfo.Vid,
+                        TransportId = parentData.ConnectionInfo.TransportId
+                    };
+
+                    device.DeviceKind = parentData.ConnectionInfo.DeviceKind;
+                    device.Descriptor = parentData.ConnectionInfo.Descriptor;
+                    device.DescriptorInfo = parentData.ConnectionInfo.DescriptorInfo;
+
+                    return device;
+                })
+                .Amb(thisDeviceShouldDisconnect)
+                .Catch<AttachedDevice, Exception>((e) =>
+                {
+                    // Lookup failures, including disconnects, are logged as warnings and produce
+                    // no record, so no device is created for that attachment.
+                    _reporter.LogMessage(
+                        $"Failed to retrieve child connection information. Error: {e}.", LogLevel.Warning,
+                        StackLayer.NetLib);
+                    return Observable.Empty<AttachedDevice>();
+                })
+                .Select((deviceInfo) =>
+                {
+                    var deviceRecord = new ConnectionRecord();
+
+                    deviceRecord.DeviceInfo = deviceInfo;
+                    deviceRecord.Connection = parentData.Connection;
+
+                    return deviceRecord;
+                });
+
+            return disconnectResult;
+        }
+
+        private static IDevice CreateNewDevice(ConnectionRecord data,
+            IObservable<ConnectionRecord> allKnownConnections,
+            ILogEventStream reporter)
+        {
+            // Find any additional connections for this device.
+            var pid = data.DeviceInfo.Pid;
+            var name = data.DeviceInfo.Name;
+            var serial = data.DeviceInfo.SerialNumber;
+            var vid = data.DeviceInfo.Vid;
+            var deviceType = data.DeviceInfo.DeviceKind;
+
+            // Matching uses vid, pid and serial through DeviceId, so any later connection of the
+            // same physical device is added.
+            var secondaryConnections = allKnownConnections
+                .Where((dataPart2) => MatchesSameDevice(data.DeviceInfo, dataPart2.DeviceInfo)).Select<ConnectionRecord, IConnection>((data3) => data3.Connection);
+           
+            // The primary connection always comes first, followed by the secondary connections as
+            // they appear.
+            var connections = Observable.Return<IConnection>(data.Connection).Concat(secondaryConnections);
+           
+            // And create the new device.
+            var device = new DeviceModel(vid, pid, serial, name, deviceType, connections, reporter);
+
+            // Attach the new device to its primary connection.
+            ((IConnectionBridge)data.Connection).AttachDevice(device);
+
+            return device;
+        }
+
+        private static bool MatchesSameDevice(AttachedDevice info1, AttachedDevice info2)
+        {
+            var deviceId1 = DeviceId.DeviceIdFromData(info1.Vid, info1.Pid, info1.SerialNumber);
+            var deviceId2 = DeviceId.DeviceIdFromData(info2.Vid, info2.Pid, info2.SerialNumber);
+
+            return deviceId1.Equals(deviceId2);
+        }
+
+        public static DeviceDiscovery Create(ITransport transport, ILogEventStream reporter)
+        {
+            var attachManager = new AttachManager(transport, reporter);
+            var deviceDiscovery = new DeviceDiscovery(attachManager.Attachments, reporter);
+            return deviceDiscovery;
+        }
+
+        /// <summary>
+        /// DeviceIsNew and DeviceIsExisting evaluate the same lookup separately, so a record is
+        /// routed by the registry state at the moment each filter runs.
+        /// </summary>
+        private bool DeviceIsNew(ConnectionRecord data)
+        {
+            var deviceId = DeviceId.DeviceIdFromData(data.DeviceInfo.Vid, data.DeviceInfo.Pid,
+                data.DeviceInfo.SerialNumber);
+            var existingDevice = _currentDevices.FindDevice(deviceId);
+            return existingDevice == null;
+        }
+
+        private bool DeviceIsExisting(ConnectionRecord data)
+        {
+            var deviceId = DeviceId.DeviceIdFromData(data.DeviceInfo.Vid, data.DeviceInfo.Pid,
+                data.DeviceInfo.SerialNumber);
+            var existingDevice = _currentDevices.FindDevice(deviceId);
+            return existingDevice != null;
+        }
+
+        private ConnectionRecord AddConnectionToDevice(
+            ConnectionRecord connectionParent)
+        {
+            var deviceId = DeviceId.DeviceIdFromData(connectionParent.DeviceInfo.Vid, connectionParent.DeviceInfo.Pid,
+                connectionParent.DeviceInfo.SerialNumber);
+            // Filtered by DeviceIsExisting first, so the device should be found here unless the
+            // registry changed in between.
+            var newDevice = _currentDevices.FindDevice(deviceId);
+            ((IConnectionBridge)connectionParent.Connection).AttachDevice(newDevice);
+            return connectionParent;
+        }
+    }
+}

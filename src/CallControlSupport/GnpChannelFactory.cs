@@ -1,0 +1,58 @@
+using System;
+using System.Reactive;
+using System.Reactive.Linq;
+using Fenlario.NET.Sdk.Comm;
+using Fenlario.NET.Sdk.ToolsAndHelpers;
+using App.CallControl;
+
+namespace CallControlSupport
+{
+    internal static class GnpChannelFactory
+    {
+        private static ReportFlags[] GnpEvents = new[] { ReportFlags.Core, ReportFlags.Busylight, ReportFlags.UserControl, ReportFlags.Talk, ReportFlags.Device };
+        /// <summary>
+        /// Probes each event source in order and yields the first channel that answers the device
+        /// code query; fails if none answers or if the connection drops first.
+        /// </summary>
+        public static IObservable<IObservableRequestor> CreateRootChannel(IHidChannel channel, ITransport transport, string path, IObservable<Unit> connectionLost)
+        {
+            if (!GnpChannel.HasGnpDescriptor(channel))
+            {
+                return Observable.Throw<IObservableRequestor>(new FenlarioException("Device does not support GNP commands.", ErrorType.DeviceError));
+            }
+            const int responseTimeoutMs = 500;
+            var eventSources = GnpEvents.ToObservable();
+            // Concat runs the probes one at a time and Take(1) stops at the first success, so
+            // later addresses are never queried once one answers.
+            IObservable<IObservableRequestor> rootChannel = ObservableOperators.ThrowIfEmpty(eventSources.Select((e, i) => CreateGnpChannel(e, i)).Concat()
+                .Take(1), new FenlarioException("No response while trying to create root GNP channel!", ErrorType.UnexpectedError));
+
+            // connectionLost never yields a channel, only an error, so Amb turns a disconnect
+            // during setup into a failure.
+            IObservable<IObservableRequestor> hidChannelConnectionLost = connectionLost.SelectMany(_ => Observable.Throw<GnpChannel>(
+                new FenlarioException("Device was suddenly disconnected", ErrorType.DeviceError)));
+
+            // RefCount shares one setup among subscribers so the probes are not repeated for each.
+            var deviceSetupResult = Observable.Amb(rootChannel, hidChannelConnectionLost).Publish().RefCount();
+
+            return deviceSetupResult;
+
+            IObservable<GnpChannel> CreateGnpChannel(ReportFlags eventSource, int index) =>
+                Observable.Defer(() =>
+                {
+                    // The position of the event source in GnpEvents becomes the channel's byte
+                    // index.
+                    var gnpChannel = new GnpChannel(channel, new GnpLockChannel(transport), path, eventSource, (byte)index);
+                    return gnpChannel
+                        .Query<ReportFlags>(CommandDefinitions.DeviceCodeCommand, eventSource, responseTimeoutMs)
+                        .Select(_ => gnpChannel)
+                        .Catch(Observable.Empty<GnpChannel>());
+                });
+        }
+
+        public static IObservableRequestor CreateNodeChannel(IObservableRequestor device, ReportFlags eventSource)
+        {
+            return new FilteredDeviceEventSource(device, eventSource);
+        }
+    }
+}

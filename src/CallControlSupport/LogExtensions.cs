@@ -1,0 +1,28 @@
+using System;
+using Fenlario.NET.Sdk.Core;
+using Fenlario.NET.Sdk.Core.Types;
+
+namespace CallControlSupport
+{
+    internal static class LogExtensions
+
+    {
+        /// <summary>
+        /// The parameter named warning is the level and defaults to Info.
+        /// </summary>
+        public static void LogMessage(this ILogEventStream reporter, string s,
+            LogLevel warning = LogLevel.Info,
+            StackLayer layer = StackLayer.NetLib)
+        {
+            reporter.Post(new LogEvent(s, warning, layer));
+        }
+
+        public static void LogException(this ILogEventStream reporter, Exception e,
+            StackLayer layer = StackLayer.NetLib)
+        {
+            // Exceptions are logged through ToString, so the stack trace is included, always at
+            // Error level.
+            reporter.Post(new LogEvent(e.ToString(), LogLevel.Error, layer));
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using System.Linq;
+using Json.Schema;
+
+namespace CallControlSupport;
+
+static class NonEmptyFilters
+{
+    /// <summary>
+    /// Null, empty and whitespace-only strings are dropped. The ! marks the remaining items as
+    /// non-null.
+    /// </summary>
+    public static IEnumerable<string> WhereNotEmpty(this IEnumerable<string?> e) => e.Where(item => item.IsNotBlank())!;
+
+    /// <summary>
+    /// Only results whose Message contains visible text are kept.
+    /// </summary>
+    public static IEnumerable<ValidationResults> WhereNotEmpty(this IEnumerable<ValidationResults> all) =>
+        all.Where(i => i.Message.IsNotBlank());
+}

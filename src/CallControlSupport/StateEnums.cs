@@ -1,0 +1,27 @@
+namespace CallControlSupport;
+
+/// <summary>
+/// Maximum is the highest 16-bit value.
+/// </summary>
+internal enum CodeSet
+{
+    Default = 0,
+    Maximum = 0xFFFF,
+    Special = 7439
+}
+
+internal enum ConsoleState
+{
+    Idle,
+    Starting,
+    Running,
+    Stopping,
+    Stopped
+}
+
+internal enum ConnectionState
+{
+    Disconnected,
+    Connecting,
+    Connected
+}

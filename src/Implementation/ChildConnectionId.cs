@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using CallControlSupport;
+using Fenlario.NET.Sdk.Core.Types;
+
+namespace Implementation
+{
+    /// <summary>
+    /// Id of a sub-connection inside one transport connection, told apart by its protocol flags;
+    /// its TransportId is copied from the parent.
+    /// </summary>
+    internal class ChildConnectionId : IConnectionId
+    {
+        private readonly bool _isChild=true;
+        private readonly string _transportId;
+        private readonly TransportConnectionId _parentConnectionId;
+        private readonly ReportFlags _protocolId;
+
+        public bool IsChild => _isChild;
+        public string TransportId => _transportId;
+
+        public ChildConnectionId(TransportConnectionId parentConnectionId, ReportFlags protocolId)
+        {
+            _parentConnectionId = parentConnectionId;
+            _protocolId = protocolId;
+            _transportId = parentConnectionId.TransportId;
+        }
+
+        /// <summary>
+        /// Equality uses the parent id and the protocol; TransportId is not compared separately
+        /// because it comes from the parent.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            return obj is ChildConnectionId connectionId 
+                && _parentConnectionId.Equals(connectionId._parentConnectionId)
+                   && _protocolId == connectionId._protocolId
+                   ;
+        }
+
+        public override int GetHashCode()
+        {
+            int hashCode = 261155716;
+            hashCode = hashCode * -1521134295 + IsChild.GetHashCode();
+            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(TransportId);
+            hashCode = hashCode * -1521134295 + EqualityComparer<TransportConnectionId>.Default.GetHashCode(_parentConnectionId);
+            hashCode = hashCode * -1521134295 + _protocolId.GetHashCode();
+            return hashCode;
+        }
+
+        public override string ToString()
+        {
+            // Printed as protocol@transport, for example flags 0x05 on transport "abc" give
+            // "0x05@abc"; the cast to byte drops any higher bits.
+            return $"0x{((byte)_protocolId):X2}@{TransportId}";
+        }
+    }
+}
