@@ -53,7 +53,7 @@ namespace CallControlSupport
                     // for that action never completes.
                     item.ErrorAction(e);
                 }
-            })).Concat().TakeUntil(_lifecycleEvents.Disconnected()).Subscribe();
+            })).Concat().TakeUntil(_lifecycleEvents.Disconnected).Subscribe();
         }
         /// <summary>
         /// Queue a Func to be executed after all currently queued task complete,

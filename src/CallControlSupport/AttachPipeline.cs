@@ -52,8 +52,8 @@ namespace CallControlSupport
             // Command 13 with subcommand 1 is an attach notice. Payload byte 0 is the device type
             // and byte 1 the version, which also keys the matching detach.
             var attachIds = parent.Requests.Events
-                .Where(packet => packet.GetCommand() == 13 && packet.GetSubcommand() == 1)
-                .Select(packet => (packet.GetPayload()[0], packet.GetPayload()[1]));
+                .Where(packet => packet.Command == 13 && packet.Subcommand == 1)
+                .Select(packet => (packet.Payload[0], packet.Payload[1]));
             var childInfos = attachIds.Select(ids =>
                 attachGen(parent.Requests, info, (DeviceType)ids.Item1, (ReportFlags)ids.Item2));
 
@@ -62,7 +62,7 @@ namespace CallControlSupport
                 // A detach matches only when payload byte 1 equals this child's version, so two
                 // children with the same version would both end on one detach.
                 var detachMessage = ObservableOperators.ToUnit(parent.Requests.Events
-                    .Where(packet => packet.GetCommand() == 13 && packet.GetSubcommand() == 2 && packet.GetPayload()[1] == (byte)childInfo.DescriptorInfo)
+                    .Where(packet => packet.Command == 13 && packet.Subcommand == 2 && packet.Payload[1] == (byte)childInfo.DescriptorInfo)
                     .Take(1));
                 // The child ends on whichever comes first, its own detach notice or the parent
                 // disconnecting.

@@ -20,7 +20,7 @@ namespace CallControlSupport
 
                 // Skips the length byte, but maps every remaining byte, including any beyond the
                 // declared count.
-                return x.GetPayload()
+                return x.Payload
                     .Skip(1)
                     .Select(converter)
                     .ToList();
@@ -35,8 +35,8 @@ namespace CallControlSupport
         /// </summary>
         public static void ValidateLength(GnpPacket x)
         {
-            int packetPayloadLength = x.GetPayload()[0];
-            int responsePayloadLength = x.GetPayload().Length - 1;
+            int packetPayloadLength = x.Payload[0];
+            int responsePayloadLength = x.Payload.Length - 1;
 
             if (packetPayloadLength < 1 || responsePayloadLength < packetPayloadLength)
             {

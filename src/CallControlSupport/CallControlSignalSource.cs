@@ -23,7 +23,7 @@ internal class CallControlSignalSource
     private readonly BehaviorSubject<bool> hasFenlarioDirectFocus;
     private readonly ILogEventStream _log;
     /// <summary>
-    /// Last values of Pulse usages keyed by usage, used to drop repeated pulse reports; written for
+    /// Last values of Absolute usages keyed by usage, used to drop repeated pulse reports; written for
     /// every report that gets through.
     /// </summary>
     private readonly Dictionary<int, byte[]> lastSeenValues = new();
@@ -59,7 +59,7 @@ internal class CallControlSignalSource
         
         // Without the lock, only usages 32 and 36 pass, gated by callLockState; with the lock,
         // every filtered report passes.
-        var observable = ObservableOperators.SwitchOnCondition(focusedStream, callLockState)
+        var observable = callLockState.SwitchOnCondition(focusedStream, Observable.Empty<(HidReport report, HidValueType type)>())
             .Where(reportAndValueType => InUse.Contains(reportAndValueType.report.Usage) && !hasFenlarioDirectFocus.Value)
             .Merge(focusedStream.Where(reportAndValueType => hasFenlarioDirectFocus.Value));
         // Any error is logged and ends the signal stream quietly; a value above 0 counts as
@@ -77,7 +77,7 @@ internal class CallControlSignalSource
         id == HidValueType.Relative && report.Values[0] != 0;
 
     private bool IsChangedPulse(HidReport report, HidValueType id) =>
-        id == HidValueType.Pulse && (!lastSeenValues.TryGetValue(report.Usage, out var lastValue) || !Enumerable.SequenceEqual(lastValue, report.Values));
+        id == HidValueType.Absolute && (!lastSeenValues.TryGetValue(report.Usage, out var lastValue) || !Enumerable.SequenceEqual(lastValue, report.Values));
 
     private static readonly int[] InUse = { 32, 36 };
 }

@@ -15,20 +15,20 @@ namespace CallControlSupport
         /// </summary>
         private static readonly Dictionary<ErrorCode, ConnectionState> lines = new Dictionary<ErrorCode, ConnectionState>
         {
-            {ErrorCode.Code7, ConnectionState.Connected},
-            {ErrorCode.Code1, ConnectionState.Connected},
-            {ErrorCode.Code2, ConnectionState.Connected},
-            {ErrorCode.Code3, ConnectionState.Connected},
-            {ErrorCode.Code5, ConnectionState.Connected},
-            {ErrorCode.Code6, ConnectionState.Connected},
-            {ErrorCode.Code10, ConnectionState.Connected},
-            {ErrorCode.Code11, ConnectionState.Connected},
-            {ErrorCode.Code12, ConnectionState.Connected},
-            {ErrorCode.None, ConnectionState.Disconnected},
-            {ErrorCode.Code4, ConnectionState.Disconnected},
+            {ErrorCode.Invalid, ConnectionState.Connected},
+            {ErrorCode.Pending, ConnectionState.Connected},
+            {ErrorCode.Failed, ConnectionState.Connected},
+            {ErrorCode.Timeout, ConnectionState.Connected},
+            {ErrorCode.Denied, ConnectionState.Connected},
+            {ErrorCode.NotSupported, ConnectionState.Connected},
+            {ErrorCode.Overflow, ConnectionState.Connected},
+            {ErrorCode.Aborted, ConnectionState.Connected},
+            {ErrorCode.Unexpected, ConnectionState.Connected},
+            {ErrorCode.Success, ConnectionState.Disconnected},
+            {ErrorCode.Cancelled, ConnectionState.Disconnected},
             {ErrorCode.Unknown, ConnectionState.Disconnected},
-            {ErrorCode.Code9, ConnectionState.Connecting},
-            {ErrorCode.Code8, ConnectionState.Connecting},
+            {ErrorCode.Unavailable, ConnectionState.Connecting},
+            {ErrorCode.Conflict, ConnectionState.Connecting},
         };
 
         public static IObservable<bool> ProbeFeatureReport(IHidChannel hidChannel, IObservableRequestor session)
@@ -106,6 +106,6 @@ namespace App.CallControl
 
         public IObservable<bool> Send<W>(IEncoder<W> apdu, W payload, ReportFlags? _, int timeOut = 2500) => _inner.Send<W>(apdu, payload, Options, timeOut);
 
-        private bool IsFromSource(GnpPacket packet) => packet.GetSource() == Options;
+        private bool IsFromSource(GnpPacket packet) => packet.Source == Options;
     }
 }

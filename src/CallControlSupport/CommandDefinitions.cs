@@ -24,7 +24,7 @@ namespace CallControlSupport
             {
                 // Requires a declared length of at least 1 so that payload[1] exists.
                 ByteListParsers.ValidateLength(a);
-                var payload = a.GetPayload();
+                var payload = a.Payload;
                 return (DeviceType)payload[1];
             });
 
@@ -39,14 +39,14 @@ namespace CallControlSupport
         /// single byte.
         /// </summary>
         internal static readonly IReadWriteCommand<ErrorCode, ErrorCode>
-            ReadWriteFlagCommand = new ReadWriteCommand<ErrorCode, ErrorCode>(ReportKind.ReadWrite, ResponseCode.Flag, a => (ErrorCode)a.GetPayload()[0], a => new[] { (byte)a });
+            ReadWriteFlagCommand = new ReadWriteCommand<ErrorCode, ErrorCode>(ReportKind.ReadWrite, ResponseCode.Flag, a => (ErrorCode)a.Payload[0], a => new[] { (byte)a });
 
         /// <summary>
         /// Shares ResponseCode.Type with DeviceTypeCommand but returns the packet source instead of
         /// the payload.
         /// </summary>
         public static readonly IProjection<ReportFlags> DeviceCodeCommand =
-            new ReadCommand<ReportFlags>(ReportKind.Read, ResponseCode.Type, a => a.GetSource());
+            new ReadCommand<ReportFlags>(ReportKind.Read, ResponseCode.Type, a => a.Source);
 
         public static readonly IProjection<string> TextCommand =
             new ReadCommand<string>(ReportKind.Read, ResponseCode.Text, StringCodec.ReadString);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reflection;
@@ -48,8 +49,8 @@ namespace CallControlSupport
 
             // This subscription connects the shared stream, so items are added even when no
             // outside caller subscribes to Items.
-            Items.Subscribe(RegisterItemTillDisconnect, ActionHelpers.Log);
-            ItemStream.Subscribe(item => ActionHelpers.Log(item), ActionHelpers.Log);
+            Items.Subscribe(RegisterItemTillDisconnect, e => ActionHelpers.Log(e));
+            ItemStream.Subscribe(item => ActionHelpers.Log(item), e => ActionHelpers.Log(e));
         }
 
         /// <summary>
@@ -157,6 +158,8 @@ namespace CallControlSupport
                     .Throw<T>(e)
                 : Observable.Return(x)).Switch();
         }
+
+        public static IObservable<Unit> ToUnit<T>(this IObservable<T> t) => t.Select(_ => Unit.Default);
 
         public static IObservable<T> SwitchOnCondition<T>(this IObservable<bool> t, IObservable<T> whenTrue,
             IObservable<T> whenFalse)

@@ -72,7 +72,7 @@ namespace CallControlSupport
             
             // X4 already gives four hex digits for a 16-bit value, so PadLeft has no effect; for
             // example, 0x00AF becomes "00AF" and then "00af".
-            var crc = new Crc16(CodeSet.AllOnes).Compute(Encoding.ASCII.GetBytes(machineHash)).ToString("X4").PadLeft(4, '0');
+            var crc = new Crc16(CodeSet.Maximum).Compute(Encoding.ASCII.GetBytes(machineHash)).ToString("X4").PadLeft(4, '0');
             var expectedChecksum = crc.ToLower();
 
             // The comparison ignores case, so an upper-case checksum in the key also matches.

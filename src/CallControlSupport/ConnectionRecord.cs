@@ -8,7 +8,7 @@ namespace CallControlSupport
     /// </summary>
     internal class ConnectionRecord
     {
-        public AttachedDevice Device { get; set; }
+        public AttachedDevice DeviceInfo { get; set; }
 
         public IConnection Connection { get; set; }
     }

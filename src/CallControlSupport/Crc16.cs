@@ -20,7 +20,7 @@ internal class Crc16
     /// <summary> Initialize a CRC-16 computer.             
     /// start value defaults to 0xFFFF. 
     /// </summary>
-    public Crc16(CodeSet start = CodeSet.FFFF)
+    public Crc16(CodeSet start = CodeSet.Maximum)
     {
         startValue = (ushort)start;
 

@@ -55,9 +55,9 @@ namespace CallControlSupport
 
         private IObservable<ConnectionRecord> SearchChildDevices(AttachedConnection parentData)
         {
-            var productName = parentData.ConnectionInfo.NameObservable;
-            var productId = parentData.ConnectionInfo.PidObservable;
-            var serialNumber = parentData.ConnectionInfo.SerialObservable;
+            var productName = parentData.DeviceInfo.NameObservable;
+            var productId = parentData.DeviceInfo.PidObservable;
+            var serialNumber = parentData.DeviceInfo.SerialNumberObservable;
 
             var disconnectedEvents = parentData.Connection.OnDisconnect;
 
@@ -79,13 +79,13 @@ namespace CallControlSupport
                         Name = name,
                         Pid = pid,
                         SerialNumber = snr,
-                        Vid = parentData.ConnectionInfo.Vid,
-                        TransportId = parentData.ConnectionInfo.TransportId
+                        Vid = parentData.DeviceInfo.Vid,
+                        TransportId = parentData.DeviceInfo.TransportId
                     };
 
-                    device.DeviceKind = parentData.ConnectionInfo.DeviceKind;
-                    device.Descriptor = parentData.ConnectionInfo.Descriptor;
-                    device.DescriptorInfo = parentData.ConnectionInfo.DescriptorInfo;
+                    device.DeviceKind = parentData.DeviceInfo.DeviceKind;
+                    device.Descriptor = parentData.DeviceInfo.Descriptor;
+                    device.DescriptorInfo = parentData.DeviceInfo.DescriptorInfo;
 
                     return device;
                 })

@@ -12,7 +12,7 @@ namespace CallControlSupport
         /// Runs the action on every packet and on error, but not on completion.
         /// </summary>
         public static IObservable<GnpPacket> DoAfterTermination(this IObservable<GnpPacket> thisMessage, Action function)
-            => thisMessage.Do(_ => function(), _ => function(), ActionHelpers.NoOp);
+            => thisMessage.Do(_ => function(), _ => function(), ActionHelpers.Log);
 
         public static IObservable<GnpPacket> ParsePackets(this IObservable<GnpPacket> thisMessage)
         {

@@ -1,5 +1,7 @@
 using System;
 
+[assembly: CallControlSupport.IAppPaths("device-connector")]
+
 namespace CallControlSupport;
 
 /// <summary>

@@ -6,7 +6,7 @@ namespace CallControlSupport
     {
         public static int ReadUInt16(GnpPacket packet)
         {
-            var payload = packet.GetPayload();
+            var payload = packet.Payload;
             // BitConverter uses machine byte order, little-endian on common platforms; the payload
             // needs at least two bytes.
             return BitConverter.ToUInt16(payload, 0);

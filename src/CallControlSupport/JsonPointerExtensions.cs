@@ -18,5 +18,5 @@ static class JsonPointerExtensions
     ///     This is strictly tied to the validation schema and might need to be changed
     ///     if the schema is changed
     /// </summary>
-    public static bool IsAdditionalProperties(this JsonPointer Type) => Type.Source.StartsWith("#/additionalProperties");
+    public static bool IsAdditionalProperties(this JsonPointer Type) => Type.ToString().StartsWith("#/additionalProperties");
 }

@@ -13,8 +13,8 @@ static class NonEmptyFilters
     public static IEnumerable<string> WhereNotEmpty(this IEnumerable<string?> e) => e.Where(item => item.IsNotBlank())!;
 
     /// <summary>
-    /// Only results whose Message contains visible text are kept.
+    /// Only results whose errors contain visible text are kept.
     /// </summary>
-    public static IEnumerable<ValidationResults> WhereNotEmpty(this IEnumerable<ValidationResults> all) =>
-        all.Where(i => i.Message.IsNotBlank());
+    public static IEnumerable<EvaluationResults> WhereNotEmpty(this IEnumerable<EvaluationResults> all) =>
+        all.Where(i => string.Join(", ", i.Errors?.Values ?? []).IsNotBlank());
 }

@@ -19,24 +19,24 @@ internal enum ErrorCode
 }
 
 /// <summary>
-/// The numbers are not all single bits: Compressed (10) is Basic-free 8|2, and Verbose (21) is
+/// The numbers are not all single bits: Talk (10) is Core-free 8|2, and Device (21) is
 /// 16|4|1. They are not safe to combine as independent flags.
 /// </summary>
 internal enum ReportFlags : byte
 {
     None = 0,
-    Basic = 1,
-    Extended = 4,
-    Secure = 8,
-    Compressed = 10,
-    Verbose = 21
+    Core = 1,
+    Busylight = 4,
+    UserControl = 8,
+    Talk = 10,
+    Device = 21
 }
 
 internal enum ReportKind : byte
 {
-    Small = 2,
-    Medium = 7,
-    Large = 13,
+    Read = 2,
+    ReadWrite = 7,
+    Configuration = 13,
     Huge = 15,
     Tiny = 18,
     Mini = 19,
@@ -45,17 +45,17 @@ internal enum ReportKind : byte
 }
 
 /// <summary>
-/// Ack and AckAlt are both 1, and Retry and RetryAlt are both 2, so converting a number back to a
-/// name can give either one.
+/// SupportedFeatures and AckAlt are both 1, and StringValue and RetryAlt are both 2, so converting
+/// a number back to a name can give either one.
 /// </summary>
 internal enum ResponseCode
 {
-    Reply = 34,
-    Ack = 1,
-    Nack = 16,
-    Retry = 2,
-    Ok = 0,
-    Fail = 17,
+    Text = 34,
+    SupportedFeatures = 1,
+    Type = 16,
+    StringValue = 2,
+    IntValue = 0,
+    Flag = 17,
     AckAlt = 1,
     RetryAlt = 2
 }
@@ -72,8 +72,8 @@ internal enum MaskValue
 
 internal enum SourceKind
 {
-    Zero = 0,
-    One = 1,
-    Two = 2,
+    Event = 0,
+    Request = 1,
+    Response = 2,
     Three = 3
 }

@@ -16,13 +16,13 @@ static class SchemaExtensions
         JsonPointer.Parse("/properties/type_name/const");
 
     /// <summary>
-    /// Detailed output keeps the nested results that ToErrorMessage walks.
+    /// Hierarchical output keeps the nested results that ToErrorMessage walks.
     /// </summary>
-    public static ValidationOptions Options =
+    public static EvaluationOptions Options =
         new()
         {
             // we want to get nested child errors
-            OutputFormat = OutputFormat.Detailed
+            OutputFormat = OutputFormat.Hierarchical
         };
 
     /// <summary>
@@ -37,8 +37,8 @@ static class SchemaExtensions
         // The pointer is split into single-segment pointers, and the stack pops them in original
         // order. This lets a $ref be followed before the next segment is applied. d needs at least
         // one segment, because Pop on an empty stack throws.
-        var x = d.Segments.Select(segment => JsonPointer.Parse("/" + segment.Source)),
-            s = new Stack<JsonPointer>(x.Reverse());
+        var x = d.Segments.Select(segment => JsonPointer.Parse("/" + segment.ToString()));
+        var s = new Stack<JsonPointer>(x.Reverse());
 
         do
         {
@@ -50,7 +50,7 @@ static class SchemaExtensions
             var j = v.Value;
 
             // follow a local ref, if exists
-            if (p.Source.EndsWith("$ref"))
+            if (p.ToString().EndsWith("$ref"))
                 // indirect to another local element
             {
                 // The $ref value must parse as a pointer into this same schema. A target that does
@@ -78,7 +78,7 @@ static class SchemaExtensions
 
     public static void Validate(this JsonSchema a, JsonElement b)
     {
-        var v = a.Validate(b, Options);
+        var v = a.Evaluate(b, Options);
         // Only invalid results throw. The message embeds the full indented error tree.
         if (!v.IsValid)
             throw new FenlarioException($"Invalid GNP Mapping: {v.ToErrorMessage(a, b)}", SdkUsageError);

@@ -49,7 +49,7 @@ namespace CallControlSupport {
                 .DistinctUntilChanged();
 
             isCallMuted = progress
-                .Select(x => x.GetCallActivity() == ConsoleState.Holding || x.GetCallActivity() == ConsoleState.Held)
+                .Select(x => x.GetCallActivity() == ConsoleState.Ringing || x.GetCallActivity() == ConsoleState.Accepting)
                 .DistinctUntilChanged();
 
             holdState = progress

@@ -4,6 +4,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using Fenlario.NET.Sdk.Comm;
+using Fenlario.NET.Sdk.Comm.Helpers;
 using Fenlario.NET.Sdk.Core;
 using Fenlario.NET.Sdk.Core.Types;
 using Fenlario.NET.Sdk.DTOs.Actions;

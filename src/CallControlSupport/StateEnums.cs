@@ -13,10 +13,10 @@ internal enum CodeSet
 internal enum ConsoleState
 {
     Idle,
-    Starting,
-    Running,
-    Stopping,
-    Stopped
+    Ringing,
+    Accepting,
+    Accepted,
+    Rejected
 }
 
 internal enum ConnectionState

@@ -9,7 +9,7 @@ namespace CallControlSupport
     {
         public static string ReadString(GnpPacket packet)
         {
-            var body = packet.GetPayload();
+            var body = packet.Payload;
             // Length prefix; a zero value yields an empty string.
             var responseLength = body[0];
 
@@ -33,7 +33,7 @@ namespace CallControlSupport
         /// </summary>
         public static string ReadZeroTerminated(GnpPacket packet)
         {
-            var textBytes = packet.GetPayload()
+            var textBytes = packet.Payload
                 .TakeWhile(x => x != 0)
                 .ToArray();
             var text = Encoding.UTF8.GetString(textBytes);

@@ -6,10 +6,10 @@ using Json.Schema;
 namespace CallControlSupport;
 
 /// <summary>
-/// Provides Extensions to <see cref="ValidationResults"/> that is suitable to produce Errors
+/// Provides Extensions to <see cref="EvaluationResults"/> that is suitable to produce Errors
 /// when combined with a <see cref="JsonElement"/> (The configuration) and a <see cref="JsonSchema"/> (the schema)
 /// </summary>
-static class ValidationResultsExtensions
+static class EvaluationResultsExtensions
 {
     #region internals
 
@@ -41,21 +41,21 @@ static class ValidationResultsExtensions
     /// </summary>
     /// <param name="e">the schema</param>
     /// <returns></returns>
-    public static IEnumerable<string> DescribeNegation(this ValidationResults v, JsonSchema e) =>
-        v.Flatten().Select(r => $"[not {e.GetStringAt(r.InstanceLocation)}] {r.Message}");
+    public static IEnumerable<string> DescribeNegation(this EvaluationResults v, JsonSchema e) =>
+        v.Flatten().Select(r => $"[not {e.GetStringAt(r.InstanceLocation)}] {string.Join(", ", r.Errors?.Values ?? [])}");
 
     /// <summary>
     /// Prints all ValidationResult s in Schema message quotes
     /// </summary>
     /// <param name="t">the type name</param>
     /// <returns></returns>
-    public static IEnumerable<string> DescribeTypeName(this ValidationResults v, string t, JsonSchema d)
+    public static IEnumerable<string> DescribeTypeName(this EvaluationResults v, string t, JsonSchema d)
     {
         // Only nested results that map to a schema branch whose type_name const equals t
         // contribute messages.
-        var m = v.NestedResults.Where(a => d.GetStringAt(a.InstanceLocation) == t)
+        var m = v.Details.Where(a => d.GetStringAt(a.InstanceLocation) == t)
             .SelectMany(a => a.Flatten())
-            .Select(a => a.Message!);
+            .Select(a => string.Join(", ", a.Errors?.Values ?? []));
 
         // An empty selection means no branch declares this type_name, so that fact becomes the
         // only message.
@@ -67,7 +67,7 @@ static class ValidationResultsExtensions
     /// </summary>
     /// <param name="j"></param>
     /// <returns></returns>
-    public static string ToErrorMessage(this ValidationResults v, JsonSchema d,
+    public static string ToErrorMessage(this EvaluationResults v, JsonSchema d,
         JsonElement j, int l = 0)
     {
         // result of prior evaluation is valid, nothing to construct here
@@ -78,7 +78,7 @@ static class ValidationResultsExtensions
         // their non-empty messages.
         if (!v.IsNestedFailureGroup())
             return JoinIndented("",
-                v.NestedResults.Select(v =>
+                v.Details.Select(v =>
                     ToErrorMessage(v, d, j, l + 1))!.WhereNotEmpty(), l + 1);
 
         // When the instance has a type_name, only the matching schema branch is reported. Without
@@ -89,7 +89,7 @@ static class ValidationResultsExtensions
         var r = i != null ? v.DescribeTypeName(i, d) : v.DescribeNegation(d);
 
         // The result's own message comes first, followed by each detail as a dash bullet.
-        var by = new[] { v.Message }.Concat(r.Select(m => $"- {m}"));
+        var by = new[] { string.Join(", ", v.Errors?.Values ?? []) }.Concat(r.Select(m => $"- {m}"));
 
         return JoinIndented(t, by!, l + 1);
     }
@@ -99,17 +99,17 @@ static class ValidationResultsExtensions
     /// This walks in pre-order: the result first, then its descendants depth-first. Entries without
     /// a message are dropped.
     /// </summary>
-    public static IEnumerable<ValidationResults> Flatten(this ValidationResults v) =>
-        new[] { v }.Concat(v.NestedResults.SelectMany(r => r.Flatten())).WhereNotEmpty();
+    public static IEnumerable<EvaluationResults> Flatten(this EvaluationResults v) =>
+        new[] { v }.Concat(v.Details.SelectMany(r => r.Flatten())).WhereNotEmpty();
 
     /// <summary>
     /// A result with no nested results also qualifies, because All returns true on an empty
     /// sequence.
     /// </summary>
-    public static bool IsNestedFailureGroup(this ValidationResults v) =>
-        v.InstanceLocation.IsNotAdditionalProperties() && v.NestedResults.All(r => r.InstanceLocation.IsAdditionalProperties());
+    public static bool IsNestedFailureGroup(this EvaluationResults v) =>
+        v.InstanceLocation.IsNotAdditionalProperties() && v.Details.All(r => r.InstanceLocation.IsAdditionalProperties());
 
-    static string DescribeLocation(this ValidationResults v, string? x) =>
+    static string DescribeLocation(this EvaluationResults v, string? x) =>
         $"[{string.Join(",", new[] { v.InstanceLocation.ToString(), x is not null ? "type_name:" + x : "" }.WhereNotEmpty())}]";
 
     #endregion

@@ -24,7 +24,7 @@ namespace ConnectionModels
             set { _name = value; }
         }
 
-        public IObservable<string> SerialObservable
+        public IObservable<string> SerialNumberObservable
         {
             get { return _serialNumber; }
             set { _serialNumber = value; }

@@ -5,7 +5,6 @@ using CallControlSupport;
 using Implementation;
 using Fenlario.NET.Sdk.Comm;
 using Fenlario.NET.Sdk.Comm.Helpers;
-using Fenlario.NET.Sdk.Core.Internal.Types;
 using Fenlario.NET.Sdk.Core.Types;
 using Fenlario.NET.Sdk.ToolsAndHelpers;
 
@@ -35,8 +34,8 @@ namespace ConnectionModels
             private set => _device = value;
         }
 
-        public IHidChannel HidChannel() => _hidChannel;
-        public IObservableRequestor Requests() => _requests;
+        public IHidChannel HidChannel => _hidChannel;
+        public IObservableRequestor Requests => _requests;
 
         public IConnection ParentConnection => _parentConnection;
 

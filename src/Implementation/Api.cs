@@ -28,6 +28,24 @@ namespace Implementation
         private readonly VersionChecker _versionChecker;
         private readonly DeviceDiscovery _deviceDiscovery;
 
+        public Api(DeviceDiscovery deviceDiscovery, ITransport transport, ILogEventStream logStream, Config config)
+        {
+            this.config = config ?? new Config();
+            _deviceDiscovery = deviceDiscovery;
+            _transport = transport;
+            _logStream = logStream;
+            _deviceAdded = deviceDiscovery.Devices.Items;
+            _deviceRemoved = deviceDiscovery.Devices.ItemStream;
+            _deviceList = deviceDiscovery.Devices.ListStream;
+            // Replayed, so factories made after the connector's ready event still read it.
+            _readyEvents = ObservableOperators.ShareReplayAndConnect(transport.ConsoleAppEvent.OfType<DTOEventReady>()
+                .Select(ready => new EventReady { Version = ready.Version, FenlarioDirectInstalled = ready.FenlarioDirectInstalled }));
+            _versionChecker = new VersionChecker(_readyEvents, logStream);
+            transport.ConsoleAppEvent.OfType<DTOEventLog>()
+                .Subscribe(log => LogHandler(new LogEvent(log.Message, ParseLogField(log.Level, LogLevel.Info), ParseLogField(log.Layer, StackLayer.NativeConsole))));
+            ConfigValidator.ValidateConfig(this.config, logStream);
+        }
+
         public Config Config => config;
         public IObservable<EventReady> ReadyEvents => _readyEvents;
         public IObservable<IDevice> DeviceAdded => _deviceAdded;
@@ -37,13 +55,13 @@ namespace Implementation
         /// Returns a snapshot of the discovered devices, so later arrivals or removals do not
         /// change a list already handed out.
         /// </summary>
-        public List<IDevice> CurrentDevices => _deviceDiscovery.Devices().Snapshot();
+        public List<IDevice> CurrentDevices => _deviceDiscovery.Devices.Snapshot();
 
         public ITransport TransportLayer() => _transport;
-        public IObservable<LogEvent> LogEvents => LogSource().Events();
+        public IObservable<LogEvent> LogEvents => LogSource().Events;
         public ILogEventStream LogSource() => _logStream;
 
-        public SemanticVersion GetSdkVersion() => _versionChecker.SdkVersion();
+        public SemanticVersion GetSdkVersion() => _versionChecker.SdkVersion;
 
         /// <summary>
         /// Completes with the first connector version the checker emits; if the sequence ends
@@ -51,7 +69,7 @@ namespace Implementation
         /// </summary>
         public async Task<SemanticVersion> GetDeviceConnectorVersion()
         {
-            return await _versionChecker.ConnectorVersions().FirstAsync();
+            return await _versionChecker.ConnectorVersions.FirstAsync();
         }
 
         #region Log api
@@ -63,6 +81,12 @@ namespace Implementation
         {
             this.LogSource().Post(logEvent);
         }
+
+        /// <summary>
+        /// The connector names levels and layers in lower case with dashes, e.g. "native-console".
+        /// </summary>
+        private static T ParseLogField<T>(string value, T fallback) where T : struct, Enum
+            => Enum.TryParse(value?.Replace("-", ""), true, out T parsed) ? parsed : fallback;
 
         #endregion
     }

@@ -6,7 +6,6 @@ using System.Reactive.Linq;
 using CallControlSupport;
 using Fenlario.NET.Sdk.Core;
 using Fenlario.NET.Sdk.Core.Types;
-using Fenlario.NET.Sdk.Core.Internal.Types;
 using Fenlario.NET.Sdk.ToolsAndHelpers;
 
 namespace Implementation
@@ -28,11 +27,32 @@ namespace Implementation
         private readonly IObservable<List<IConnection>> _connectionList;
         private readonly IObservable<Unit> _onDisconnect;
 
+        public DeviceModel(int vendorId, int productId, string serialNumber, string name, DeviceType type,
+            IObservable<IConnection> connections, ILogEventStream logger)
+        {
+            _vendorId = vendorId;
+            _productId = productId;
+            _serialNumber = serialNumber;
+            _name = name;
+            _type = type;
+            _connections = new DisconnectableCollection<IConnection>(connections, logger);
+            _connectionAdded = _connections.Items;
+            _connectionRemoved = _connections.ItemStream;
+            _connectionList = _connections.ListStream;
+            // Fires once, when the list that held connections becomes empty, and is replayed to
+            // later subscribers.
+            _onDisconnect = ObservableOperators.ShareReplayAndConnect(_connections.ListStream
+                .SkipWhile(list => list.Count == 0)
+                .Where(list => list.Count == 0)
+                .Take(1)
+                .ToUnit());
+        }
+
         /// <summary>
         /// A new DeviceId is built on every read, so compare it with Equals, never by reference.
         /// </summary>
         public DeviceId Id
-            => DeviceId.Create(VendorId, ProductId, SerialNumber);
+            => DeviceId.DeviceIdFromData(VendorId, ProductId, SerialNumber);
 
         public string Name
             => _name;

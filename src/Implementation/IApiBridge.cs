@@ -9,6 +9,6 @@ namespace Implementation;
 /// </summary>
 internal interface IApiBridge : IApi
 {
-    ITransport TransportLayer { get; }
-    ILogEventStream LogSource { get; }
+    ITransport TransportLayer();
+    ILogEventStream LogSource();
 }

@@ -76,7 +76,7 @@ internal class SingleCallControl : EasyCallBase, ISingleCallControl, IEasyCallCo
 
         await _obj
             .GetCallControl()
-            .SetOffHook();
+            .QueueStartCall();
     }
 
 

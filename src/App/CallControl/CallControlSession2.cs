@@ -47,7 +47,7 @@ internal class CallControlSession2 : ICallControl
         this.log = log;
         this.lockAndMute = lockAndMute;
         // The lock-held flag mirrors RingState, so it changes only when that stream emits.
-        lockAndMute.RingState().Subscribe(this.hasFenlarioDirectFocus);
+        lockAndMute.RingState.Subscribe(this.hasFenlarioDirectFocus);
         this.connection = connection;
         this.hid = hid;
         var callControlSignalProducer = new CallControlSignalSource(hid, disconnectEvents, hasFenlarioDirectFocus, this.hasFenlarioDirectFocus, log);
@@ -162,8 +162,8 @@ internal class CallControlSession2 : ICallControl
     {
         var connection = DeviceConnectionHelper.GetPreferredConnection(device);
         var lockAndMute = new CallLockManager2(new CallLockTransport(transport), device, log);
-        var hidChannel = ((IConnectionBridge)connection).HidChannel();
-        var requests = ((IConnectionBridge)connection).Requests();
+        var hidChannel = ((IConnectionBridge)connection).HidChannel;
+        var requests = ((IConnectionBridge)connection).Requests;
         
         // With locking capabilities the session is created at once; otherwise it waits for the
         // feature-report probe, and if the probe emits nothing no session is produced.

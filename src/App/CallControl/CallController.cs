@@ -48,7 +48,7 @@ namespace App.CallControl
         {
             // Starting a call is refused while another call is ringing. Incoming calls have to be
             // accepted or rejected through their own calls.
-            if (currentState.GetCallActivity() == ConsoleState.IncomingCall)
+            if (currentState.GetCallActivity() == ConsoleState.Ringing)
                 throw new FenlarioException(
                     "Cannot start a new call while another call is incoming. If you wish to answer/accept the incoming call, please use AcceptIncomingCall/RejectIncomingCall instead.",
                     ErrorType.SdkUsageError);
@@ -56,7 +56,7 @@ namespace App.CallControl
             {
                 SwitchOffHook();
             }
-            else if (currentState.GetOngoingCallCount() == 0)
+            else if (currentState.GetCallCount() == 0)
             {
                 await GoOffHook(goOffHook);
             }
@@ -66,24 +66,24 @@ namespace App.CallControl
             }
             // Every branch adds one call and publishes the new count, even SwitchOffHook and
             // HoldActiveCall, which do not wait for the device to confirm.
-            currentState.SetOngoingCallCount(currentState.GetOngoingCallCount() + 1);
+            currentState.SetCallCount(currentState.GetCallCount() + 1);
             callControlStateSubject.OnNext(currentState);
         }
 
         public async Task EndCall(bool forceRelease = false)
         {
-            if (currentState.GetCallActivity() == ConsoleState.IncomingCall)
+            if (currentState.GetCallActivity() == ConsoleState.Ringing)
                 throw new FenlarioException(
                     "Cannot end a call while another call is incoming. If you wish to answer/accept the incoming call, please use AcceptIncomingCall/RejectIncomingCall instead.",
                     ErrorType.SdkUsageError);
             // If there are no calls to end, an error is thrown and the count is never lowered
             // below zero.
-            if (currentState.GetOngoingCallCount() == 0)
+            if (currentState.GetCallCount() == 0)
                 throw new FenlarioException("Cannot end call as there are no calls in progress.", ErrorType.SdkUsageError);
 
             // The last call clears all state and frees the lock whatever the hold state is. The
             // forceRelease flag is ignored in this case.
-            if (currentState.GetOngoingCallCount() == 1)
+            if (currentState.GetCallCount() == 1)
             {
                 ResetState();
             }
@@ -135,7 +135,7 @@ namespace App.CallControl
         {
             currentState.SetHoldState(HoldState.NoOngoingCalls);
             currentState.SetMuteState(MuteState.NoOngoingCalls);
-            currentState.SetOngoingCallCount(0);
+            currentState.SetCallCount(0);
             // The reset state is published before the device is told to unmute, go on hook and
             // release hold. The lock is freed only after those commands are sent.
             callControlStateSubject.OnNext(currentState);
@@ -149,7 +149,7 @@ namespace App.CallControl
         {
             // The count is lowered and published first, so the later check against 1 sees the
             // count that remains after this call ends.
-            currentState.SetOngoingCallCount(currentState.GetOngoingCallCount() - 1);
+            currentState.SetCallCount(currentState.GetCallCount() - 1);
             callControlStateSubject.OnNext(currentState);
 
             var holdFlashSignals = withFlash
@@ -167,7 +167,7 @@ namespace App.CallControl
             callControlModule.OffHook(true);
             callControlModule.Hold(false);
             // With more than one call left after the release, hold is turned back on.
-            if (currentState.GetOngoingCallCount() != 1)
+            if (currentState.GetCallCount() != 1)
             {
                 callControlModule.Hold(true);
             }
@@ -178,7 +178,7 @@ namespace App.CallControl
 
         private void DecrementStateNrOfProgressCalls()
         {
-            currentState.SetOngoingCallCount(currentState.GetOngoingCallCount() - 1);
+            currentState.SetCallCount(currentState.GetCallCount() - 1);
             callControlStateSubject.OnNext(currentState);
         }
 

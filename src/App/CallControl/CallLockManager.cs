@@ -55,7 +55,7 @@ namespace App.CallControl
         {
             // Releasing while calls are active is skipped, so the lock stays held until the last
             // call ends.
-            if (currentState.GetActiveCalls() == 0)
+            if (currentState.GetCallCount() == 0)
             {
                 _deviceController.ReleaseCallLock();
                 _isCallLocked = false;

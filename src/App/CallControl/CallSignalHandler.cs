@@ -101,7 +101,7 @@ internal class CallSignalHandler : CallStateBase
                     return (a, accept);
                 }
             )
-            .TakeUntil(_obj.GetLifecycle().GetStopSignal());
+            .TakeUntil(_obj.GetLifecycle().Disconnected);
     }
 
     /// <summary>
@@ -130,7 +130,7 @@ internal class CallSignalHandler : CallStateBase
     {
         // While a call is ringing, going off hook answers it and ends any current call. The early
         // return keeps the off-hook branch below from also starting a new call.
-        if( a.Value && currentState.GetCallActivity() == ConsoleState.Incoming) 
+        if( a.Value && currentState.GetCallActivity() == ConsoleState.Ringing) 
         {
             _obj.GetRegistration().Accept(AcceptIncomingCallBehavior.EndCurrent, true);
             return;
@@ -145,7 +145,7 @@ internal class CallSignalHandler : CallStateBase
 
         if( a.Value && currentState.GetCallCount() == 0 )
         {
-            _obj.GetCallControl().SetOffHook();
+            _obj.GetCallControl().QueueStartCall();
         }
     }
 
@@ -155,7 +155,7 @@ internal class CallSignalHandler : CallStateBase
     /// <param name="a"></param>
     private void OnTogglePhoneMuteState(ICallControlSignal a)
     {
-        _obj.GetCallSignals().ToggleMute(true); 
+        _obj.GetCallSignals().ToggleMuteAsync(true); 
     }
     
     /// <summary>
@@ -166,17 +166,17 @@ internal class CallSignalHandler : CallStateBase
     {
         // A Flash during an incoming call answers it and holds the current call. With two or more
         // calls it swaps them, and otherwise it holds the single call.
-        if( currentState.GetCallActivity() == ConsoleState.Incoming )
+        if( currentState.GetCallActivity() == ConsoleState.Ringing )
         {
             await _obj.GetRegistration().Accept(AcceptIncomingCallBehavior.HoldCurrent, true);
         }
         else if( currentState.GetCallCount() > 1 )
         {
-            await _obj.GetDiscovery().SwapCalls();
+            await _obj.GetDiscovery().SwapAsync();
         }
         else
         {
-            await _obj.GetChannel().Hold();
+            await _obj.GetChannel().ToggleHoldState();
         }
     }
 
@@ -185,9 +185,9 @@ internal class CallSignalHandler : CallStateBase
     /// </summary>
     private void OnRejectCallIfPossible(ICallControlSignal a)
     {
-        if( currentState.GetCallActivity() == ConsoleState.Incoming )
+        if( currentState.GetCallActivity() == ConsoleState.Ringing )
         {
-            _obj.GetRegistration().Reject();
+            _obj.GetRegistration().RejectAsync();
         }
     }
 }

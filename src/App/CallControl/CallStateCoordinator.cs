@@ -48,7 +48,7 @@ namespace App.CallControl
                         break;
                     }
                 }
-                while (currentState.GetActiveCalls() > 0);
+                while (currentState.GetCallCount() > 0);
 
                 return;
             }
@@ -60,7 +60,7 @@ namespace App.CallControl
                 await _callController.QueueStartCall();
             }
 
-            var newMuteState = isMuteEnabled ? MuteState.Muted : MuteState.NotMuted;
+            var newMuteState = isMuteEnabled ? MuteState.Muted : MuteState.Unmuted;
 
             // Mute and hold are applied only after all calls exist, because setting hold throws
             // when there are no active calls.

@@ -45,7 +45,7 @@ namespace App.CallControl
             // has already been torn down, a later disconnect does nothing.
             _onDisconnect
                 .Take(1)
-                .TakeUntil(_services.GetLifecycle().WhenTornDown())
+                .TakeUntil(_services.GetLifecycle().Disconnected)
                 .Subscribe(_ => Teardown(false));
 
             // The handler is built after the disconnect subscription, and only then starts
@@ -77,31 +77,31 @@ namespace App.CallControl
         /// <inheritdoc />
         public Task Mute()
         {
-            return _services.GetCallSignals().Mute(Fenlario.NET.Sdk.Modules.EasyCallControl.Types.MuteState.Muted);
+            return _services.GetCallSignals().SetMuteStateAsync(Fenlario.NET.Sdk.Modules.EasyCallControl.Types.MuteState.Muted);
         }
 
         /// <inheritdoc />
         public Task Unmute()
         {
-            return _services.GetCallSignals().Mute(Fenlario.NET.Sdk.Modules.EasyCallControl.Types.MuteState.Unmuted);
+            return _services.GetCallSignals().SetMuteStateAsync(Fenlario.NET.Sdk.Modules.EasyCallControl.Types.MuteState.Unmuted);
         }
 
         /// <inheritdoc />
         public Task RejectIncomingCall()
         {
-            return _services.GetRegistration().Reject();
+            return _services.GetRegistration().RejectAsync();
         }
 
         /// <inheritdoc />
         public Task<bool> SignalIncomingCall(int ringTimeout = 15000)
         {
-            return _services.GetRegistration().Ring(ringTimeout);
+            return _services.GetRegistration().WaitForCallStateAsync(ringTimeout);
         }
 
         /// <inheritdoc />
         public void Teardown(bool tryReleaseCallLock = true)
         {
-            _services.GetLifecycle().Teardown(tryReleaseCallLock);
+            _services.GetLifecycle().SetDisconnect(tryReleaseCallLock);
         }
 
         /// <inheritdoc />
@@ -119,7 +119,7 @@ namespace App.CallControl
                 throw new FenlarioException(msg, ErrorType.SdkUsageError);
             }
 
-            await _services.GetConfig().StartCall(ongoingCalls, isMuted, isOnHold);
+            await _services.GetConfig().SetMuteHoldStateAsync(ongoingCalls, isMuted, isOnHold);
         }
     }
 }

@@ -58,7 +58,7 @@ namespace App.CallControl
         /// </summary>
         private async Task _ExecuteEasyCallHold(HoldState newState)
         {
-            if (currentState.GetActiveCalls() == 0)
+            if (currentState.GetCallCount() == 0)
             {
                 var stateString = newState == HoldState.OnHold ? "hold" : "resume";
                 throw new FenlarioException("Cannot " + stateString + " call as there are no calls in progress.", ErrorType.SdkUsageError);
@@ -67,7 +67,7 @@ namespace App.CallControl
 
             // Resuming while more than one call is active swaps to the held call instead of just
             // going off hold.
-            if (currentState.GetActiveCalls() > 1 && newState == HoldState.NotOnHold)
+            if (currentState.GetCallCount() > 1 && newState == HoldState.NotOnHold)
             {
                 await _holdActiveCall();
                 return;
@@ -75,7 +75,7 @@ namespace App.CallControl
 
 
             // The shared state is updated and published before the device confirms the change.
-            currentState.SetState(newState);
+            currentState.SetHoldState(newState);
             _controllerContext.OnNext(currentState);
             var offHook = (newState == HoldState.NotOnHold ? true : false);
             var onHold = (newState == HoldState.OnHold ? true : false);
@@ -119,7 +119,7 @@ namespace App.CallControl
 
             await commandDone;
 
-            currentState.SetState(HoldState.NotOnHold);
+            currentState.SetHoldState(HoldState.NotOnHold);
             _controllerContext.OnNext(currentState);
         }
     }

@@ -27,7 +27,7 @@ internal class HoldController2 : CallStateBase
             throw new FenlarioException("No calls to swap between. There should be at least one current call and one call on hold.", ErrorType.SdkUsageError);
         }
         // Revision 1 selects call index 0, and every other revision selects index 1.
-        currentState.SetCurrentCall(currentState.GetRevision() == 1 ? 0 : 1);
+        currentState.SetRevision(currentState.GetRevision() == 1 ? 0 : 1);
         _stateSubject.OnNext(currentState);
     }
 

@@ -196,7 +196,7 @@ namespace Fenlario.NET.Sdk.Comm
         /// </summary>
         private static (string, bool) GetOsSpecificConsoleAppInfo()
         {
-            var location = AssemblyPathHelper.GetAssemblyPath<IAppPaths>(paths => paths.GetLocation());
+            var location = AssemblyPathHelper.GetAssemblyPath<IAppPaths>(paths => paths.GetTag());
 
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
                 return (Path.Combine(location, "linux", "fenlario-console"), true);

@@ -53,12 +53,12 @@ namespace Fenlario.NET.Sdk.Modules.EasyCallControl {
             // ongoingCalls.
             if (ongoingCalls == 0 && this.IsMuted) {
                 throw new FenlarioException(message: "Invalid parameter: isMuted cannot be true if ongoingCalls is zero.",
-                    errorType: ErrorType.SdkUsageError);
+                    type: ErrorType.SdkUsageError);
             }
 
             if (ongoingCalls == 0 && this.IsOnHold) {
                 throw new FenlarioException(message: "Invalid parameter: isOnHold cannot be true if ongoingCalls is zero.",
-                    errorType: ErrorType.SdkUsageError);
+                    type: ErrorType.SdkUsageError);
             }
         }
     }

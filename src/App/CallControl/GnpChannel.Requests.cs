@@ -1,0 +1,50 @@
+using System;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using CallControlSupport;
+
+namespace App.CallControl
+{
+    internal partial class GnpChannel
+    {
+        public IObservable<R> Query<R>(IProjection<R> projection, ReportFlags? flags, int timeout = 2500)
+            => Request(projection, Array.Empty<byte>(), flags, timeout).Select(projection.Projection);
+
+        public IObservable<R> QueryWith<R, W>(IReadWriteCommand<R, W> command, W value, ReportFlags? flags, int timeout = 2500)
+            => Request(command, command.Encoder(value), flags, timeout).Select(command.Projection);
+
+        /// <summary>
+        /// True when the device answers, false when it does not answer within the timeout.
+        /// </summary>
+        public IObservable<bool> Send<W>(IEncoder<W> encoder, W value, ReportFlags? flags, int timeout = 2500)
+            => Request(encoder, encoder.Encoder(value), flags, timeout)
+                .Select(_ => true)
+                .Catch<bool, TimeoutException>(_ => Observable.Return(false));
+
+        /// <summary>
+        /// Each subscription queues one Request packet; it is sent while the GNP lock token is held,
+        /// and the queue moves on when its response, a Nack or the timeout ends the wait.
+        /// </summary>
+        private IObservable<GnpPacket> Request(IByteValues command, byte[] payload, ReportFlags? flags, int timeout)
+            => Observable.Create<GnpPacket>(observer =>
+            {
+                var packet = new GnpPacket(flags ?? Options, ReportFlags.None, SourceKind.Request,
+                    command.Index, command.Channel, payload, NextSequence());
+                var wait = new SingleAssignmentDisposable();
+
+                void helper(PacketHandler send, IObservable<GnpPacket> replies, CompletionHandler onDone)
+                {
+                    wait.Disposable = replies
+                        .FirstResponseTo(packet)
+                        .ParsePackets()
+                        .Timeout(TimeSpan.FromMilliseconds(timeout))
+                        .DoAfterTermination(() => onDone())
+                        .Subscribe(observer);
+                    send(packet);
+                }
+
+                Enqueue(helper);
+                return wait;
+            });
+    }
+}
