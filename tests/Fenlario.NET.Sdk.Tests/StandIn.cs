@@ -19,6 +19,10 @@ internal sealed class StandIn
 
     private readonly string path = Path.GetTempFileName();
 
+    // Each started SDK keeps three thread-pool threads reading and writing its helper's streams, so
+    // the pool must not have to grow slowly while one test process starts many of them.
+    static StandIn() => ThreadPool.SetMinThreads(200, 200);
+
     public StandIn(params string[] lines)
     {
         File.WriteAllLines(path, lines);

@@ -1,0 +1,91 @@
+using System.Reactive.Linq;
+using CallControlSupport;
+using Fenlario.NET.Sdk.Core.Types;
+using Fenlario.NET.Sdk.ToolsAndHelpers;
+using Implementation;
+using Xunit;
+
+namespace Fenlario.NET.Sdk.Tests;
+
+public class DiscoveryTests
+{
+    private const string HeadsetGnp = """{"type":1,"address":1,"lineStates":[7]}""";
+
+    [Fact]
+    public async Task HeadsetAttachedDirectlyAppearsWithItsGnpTypeAndLeavesOnDetach()
+    {
+        var input = new StandIn(StandIn.Ready, StandIn.Headset("usb-1", "SN1", HeadsetGnp));
+        var api = input.Start();
+
+        var device = await StandIn.Next(api.DeviceAdded);
+        Assert.Equal(("Test Headset", 0x0B0E, 0x245A, "SN1", "0B0E:245A:SN1", DeviceType.Headset),
+            (device.Name, device.VendorId, device.ProductId, device.SerialNumber, device.Id.ToString(), device.Type));
+        Assert.Same(device, Assert.Single(api.CurrentDevices));
+        var connection = Assert.Single(device.CurrentConnections);
+        Assert.Equal((ConnectionType.Usb, (IConnection)null), (connection.Type, connection.ParentConnection));
+
+        var disconnected = StandIn.Next(connection.OnDisconnect);
+        var removed = StandIn.Next(api.DeviceRemoved);
+        input.Append("""{"event":"detach","id":"usb-1","serialNumber":"SN1"}""");
+        await disconnected;
+        Assert.Same(device, await removed);
+        Assert.Empty(await StandIn.Next(api.DeviceList));
+    }
+
+    [Fact]
+    public async Task HeadsetWithoutGnpReportIsOfTypeAny()
+    {
+        var plain = StandIn.Attach("usb-2", 0x0B0E, 0x0100, "Plain Headset", "SN2", StandIn.Usage(0xFF40, 23, "output"));
+        var api = new StandIn(StandIn.Ready, plain).Start();
+
+        var device = Assert.Single(await StandIn.Next(api.DeviceList, list => list.Count == 1));
+        Assert.Equal(DeviceType.Any, device.Type);
+    }
+
+    [Fact]
+    public async Task DongleShowsTheHeadsetBehindItUntilItLeaves()
+    {
+        var dongleGnp = """{"type":4,"address":1,"children":[{"type":1,"address":4,"pid":9306,"name":"Child Headset","serialNumber":"C1"}]}""";
+        var input = new StandIn(StandIn.Ready, StandIn.Attach("usb-3", 0x0B0E, 0x3000, "Dongle", "D1", StandIn.GnpUsages, dongleGnp));
+        var api = input.Start();
+
+        var devices = await StandIn.Next(api.DeviceList, list => list.Count == 2);
+        var dongle = devices.Single(d => d.Type == DeviceType.Dongle);
+        var child = devices.Single(d => d.Type == DeviceType.Headset);
+        Assert.Equal(("Child Headset", 0x0B0E, 9306, "C1"), (child.Name, child.VendorId, child.ProductId, child.SerialNumber));
+        var connection = Assert.Single(child.CurrentConnections);
+        Assert.Equal(ConnectionType.Indirect, connection.Type);
+        Assert.Same(Assert.Single(dongle.CurrentConnections), connection.ParentConnection);
+
+        var removed = StandIn.Next(api.DeviceRemoved);
+        // The dongle's GNP event that the headset of type 1 at address 4 has gone.
+        input.Append("""{"event":"hid-input","id":"usb-3","usagePage":65280,"usage":1,"value":[0,1,0,8,13,2,1,4]}""");
+        Assert.Same(child, await removed);
+        Assert.Same(dongle, Assert.Single(api.CurrentDevices));
+    }
+
+    [Fact]
+    public async Task GnpRequestTimesOutOrFailsOnNackAndTheNextStillRuns()
+    {
+        var api = new StandIn(StandIn.Ready, StandIn.Headset("usb-4", "SN4", HeadsetGnp)).Start();
+        var device = Assert.Single(await StandIn.Next(api.DeviceList, list => list.Count == 1));
+        var requests = ((IConnectionBridge)device.CurrentConnections[0]).Requests;
+
+        await Assert.ThrowsAsync<TimeoutException>(async () => await requests.Query(CommandDefinitions.DeviceTypeCommand, ReportFlags.Device, 300));
+        Assert.False(await requests.Send(CommandDefinitions.ReadWriteFlagCommand, ErrorCode.Invalid, ReportFlags.Device, 300));
+        var unknownCommand = new ReadCommand<int>(ReportKind.Huge, ResponseCode.Flag, _ => 0);
+        var nack = await Assert.ThrowsAsync<FenlarioException>(async () => await requests.Query(unknownCommand, null));
+        Assert.Equal(ErrorType.DeviceError, nack.Type);
+        Assert.Equal(DeviceType.Headset, await requests.Query(CommandDefinitions.DeviceTypeCommand, null));
+    }
+
+    [Fact]
+    public async Task RetryDelayGivesUpAfterItsRetries()
+    {
+        var attempts = 0;
+        var failing = Observable.Defer(() => { attempts++; return Observable.Throw<int>(new TimeoutException()); });
+
+        await Assert.ThrowsAsync<TimeoutException>(async () => await failing.RetryWhen(ObservableOperators.CreateRetryDelay(3, 10)));
+        Assert.Equal(4, attempts);
+    }
+}
