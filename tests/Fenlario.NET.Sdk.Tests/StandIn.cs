@@ -59,6 +59,16 @@ internal sealed class StandIn
         Usage(0xFF30, 0xFFFD, "input", "relative"), GnpUsages);
 
     /// <summary>
+    /// Keeps every value a stream emits, as a softphone that shows the state would see them.
+    /// </summary>
+    public static List<T> Record<T>(IObservable<T> source)
+    {
+        var values = new List<T>();
+        source.Subscribe(value => { lock (values) values.Add(value); });
+        return values;
+    }
+
+    /// <summary>
     /// Waits for the first item that matches, failing the test after ten seconds.
     /// </summary>
     public static Task<T> Next<T>(IObservable<T> source, Func<T, bool> match = null) =>
