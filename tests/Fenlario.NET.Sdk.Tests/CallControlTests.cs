@@ -12,16 +12,6 @@ namespace Fenlario.NET.Sdk.Tests;
 
 public class CallControlTests
 {
-    private const string HeadsetGnp = """{"type":1,"address":1,"lineStates":[7]}""";
-
-    private static async Task<(StandIn Input, IApi Api, IDevice Device)> Attached(string ready, params string[] attach)
-    {
-        var input = new StandIn([ready, .. attach]);
-        var api = input.Start();
-        var device = Assert.Single(await StandIn.Next(api.DeviceList, list => list.Count == 1));
-        return (input, api, device);
-    }
-
     /// <summary>
     /// The stand-in notes each action on stderr, which the SDK logs.
     /// </summary>
@@ -31,7 +21,7 @@ public class CallControlTests
     [Fact]
     public async Task CallControlTakesTheLockGoesOffHookAndReportsTheHookSwitch()
     {
-        var (input, api, device) = await Attached(StandIn.Ready, StandIn.Headset("usb-1", "SN1", HeadsetGnp));
+        var (input, api, device) = await StandIn.Attached(StandIn.Ready, StandIn.Headset("usb-1", "SN1", StandIn.HeadsetGnp));
         var factory = new CallControlFactory(api);
         Assert.True(factory.SupportsCallControl(device));
         var callControl = await factory.CreateCallControl(device);
@@ -58,7 +48,7 @@ public class CallControlTests
     [Fact]
     public async Task WithoutTheLockOnlyTheHookSwitchPassesAndOnlyInFocus()
     {
-        var (input, api, device) = await Attached(StandIn.Ready, StandIn.Headset("usb-2", "SN2", HeadsetGnp));
+        var (input, api, device) = await StandIn.Attached(StandIn.Ready, StandIn.Headset("usb-2", "SN2", StandIn.HeadsetGnp));
         var callControl = await new CallControlFactory(api).CreateCallControl(device);
         var signals = callControl.DeviceSignals.Replay();
         signals.Connect();
@@ -75,8 +65,8 @@ public class CallControlTests
     [Fact]
     public async Task LockRefusedOnOneConnectionIsFalseAndReleasesTheOther()
     {
-        var (input, api, device) = await Attached(StandIn.Ready, StandIn.Headset("usb-3a", "SN3", HeadsetGnp));
-        input.Append(StandIn.Headset("usb-3b", "SN3", HeadsetGnp, callLockTaken: true));
+        var (input, api, device) = await StandIn.Attached(StandIn.Ready, StandIn.Headset("usb-3a", "SN3", StandIn.HeadsetGnp));
+        input.Append(StandIn.Headset("usb-3b", "SN3", StandIn.HeadsetGnp, callLockTaken: true));
         await StandIn.Next(device.ConnectionList, list => list.Count == 2);
         var callControl = await new CallControlFactory(api).CreateCallControl(device);
 
@@ -89,7 +79,7 @@ public class CallControlTests
     public async Task CommandsNeedTheLockAUsageAndTheConnection()
     {
         var noHold = string.Join(",", StandIn.Usage(0xFF40, 23, "output"), StandIn.Usage(0xFF30, 0x20, "input"));
-        var (input, api, device) = await Attached(StandIn.Ready, StandIn.Attach("usb-4", 0x0B0E, 0x0200, "No Hold", "SN4", noHold));
+        var (input, api, device) = await StandIn.Attached(StandIn.Ready, StandIn.Attach("usb-4", 0x0B0E, 0x0200, "No Hold", "SN4", noHold));
         var callControl = await new CallControlFactory(api).CreateCallControl(device);
 
         Assert.Equal(ErrorType.SdkUsageError, Assert.Throws<FenlarioException>(() => callControl.OffHook(true)).Type);
@@ -105,7 +95,7 @@ public class CallControlTests
     [Fact]
     public async Task DeviceWithoutCallControlIsRefused()
     {
-        var (_, api, device) = await Attached(StandIn.Ready, StandIn.Attach("usb-5", 0x0B0E, 0x0300, "Speaker", "SN5", StandIn.Usage(0xFF30, 0x20, "input")));
+        var (_, api, device) = await StandIn.Attached(StandIn.Ready, StandIn.Attach("usb-5", 0x0B0E, 0x0300, "Speaker", "SN5", StandIn.Usage(0xFF30, 0x20, "input")));
         var factory = new CallControlFactory(api);
 
         Assert.False(factory.SupportsCallControl(device));
@@ -117,13 +107,13 @@ public class CallControlTests
     {
         var ready = """{"event":"ready","version":"2.4.1","fenlarioDirectInstalled":false}""";
         var feature = string.Join(",", StandIn.CallControlUsages, StandIn.Usage(0xFF30, 0xFFFF, "feature"));
-        var (input, api, withFeature) = await Attached(ready, StandIn.Attach("usb-6", 0x0B0E, 0x0400, "Feature Headset", "SN6", feature));
+        var (input, api, withFeature) = await StandIn.Attached(ready, StandIn.Attach("usb-6", 0x0B0E, 0x0400, "Feature Headset", "SN6", feature));
         var factory = new CallControlFactory(api);
 
         Assert.NotNull(await factory.CreateCallControl(withFeature));
         await Noted(api, "set-hid-feature", "\"usage\":65535,\"value\":1");
 
-        input.Append(StandIn.Headset("usb-7", "SN7", HeadsetGnp));
+        input.Append(StandIn.Headset("usb-7", "SN7", StandIn.HeadsetGnp));
         var withLineState = (await StandIn.Next(api.DeviceList, list => list.Count == 2)).Single(d => d.SerialNumber == "SN7");
         Assert.NotNull(await factory.CreateCallControl(withLineState));
         var requests = ((IConnectionBridge)withLineState.CurrentConnections[0]).Requests;

@@ -9,12 +9,10 @@ namespace Fenlario.NET.Sdk.Tests;
 
 public class DiscoveryTests
 {
-    private const string HeadsetGnp = """{"type":1,"address":1,"lineStates":[7]}""";
-
     [Fact]
     public async Task HeadsetAttachedDirectlyAppearsWithItsGnpTypeAndLeavesOnDetach()
     {
-        var input = new StandIn(StandIn.Ready, StandIn.Headset("usb-1", "SN1", HeadsetGnp));
+        var input = new StandIn(StandIn.Ready, StandIn.Headset("usb-1", "SN1", StandIn.HeadsetGnp));
         var api = input.Start();
 
         var device = await StandIn.Next(api.DeviceAdded);
@@ -36,9 +34,8 @@ public class DiscoveryTests
     public async Task HeadsetWithoutGnpReportIsOfTypeAny()
     {
         var plain = StandIn.Attach("usb-2", 0x0B0E, 0x0100, "Plain Headset", "SN2", StandIn.Usage(0xFF40, 23, "output"));
-        var api = new StandIn(StandIn.Ready, plain).Start();
+        var (_, _, device) = await StandIn.Attached(StandIn.Ready, plain);
 
-        var device = Assert.Single(await StandIn.Next(api.DeviceList, list => list.Count == 1));
         Assert.Equal(DeviceType.Any, device.Type);
     }
 
@@ -67,8 +64,7 @@ public class DiscoveryTests
     [Fact]
     public async Task GnpRequestTimesOutOrFailsOnNackAndTheNextStillRuns()
     {
-        var api = new StandIn(StandIn.Ready, StandIn.Headset("usb-4", "SN4", HeadsetGnp)).Start();
-        var device = Assert.Single(await StandIn.Next(api.DeviceList, list => list.Count == 1));
+        var (_, _, device) = await StandIn.Attached(StandIn.Ready, StandIn.Headset("usb-4", "SN4", StandIn.HeadsetGnp));
         var requests = ((IConnectionBridge)device.CurrentConnections[0]).Requests;
 
         await Assert.ThrowsAsync<TimeoutException>(async () => await requests.Query(CommandDefinitions.DeviceTypeCommand, ReportFlags.Device, 300));

@@ -10,13 +10,9 @@ namespace Fenlario.NET.Sdk.Tests;
 
 public class EasyCallControlTests
 {
-    private const string HeadsetGnp = """{"type":1,"address":1,"lineStates":[7]}""";
-
     private static async Task<(StandIn Input, IApi Api, EasyCallControlFactory Factory, IDevice Device)> Headset(string id)
     {
-        var input = new StandIn(StandIn.Ready, StandIn.Headset(id, id, HeadsetGnp));
-        var api = input.Start();
-        var device = Assert.Single(await StandIn.Next(api.DeviceList, list => list.Count == 1));
+        var (input, api, device) = await StandIn.Attached(StandIn.Ready, StandIn.Headset(id, id, StandIn.HeadsetGnp));
         var factory = new EasyCallControlFactory(api);
         Assert.True(factory.SupportsEasyCallControl(device));
         return (input, api, factory, device);

@@ -12,9 +12,7 @@ public class HeadsetButtonTests
 
     private static async Task<(StandIn Input, IApi Api, EasyCallControlFactory Factory, IDevice Device)> Headset(string id)
     {
-        var input = new StandIn(StandIn.Ready, StandIn.Headset(id, id, """{"type":1,"address":1}"""));
-        var api = input.Start();
-        var device = Assert.Single(await StandIn.Next(api.DeviceList, list => list.Count == 1));
+        var (input, api, device) = await StandIn.Attached(StandIn.Ready, StandIn.Headset(id, id, StandIn.HeadsetGnp));
         return (input, api, new EasyCallControlFactory(api), device);
     }
 

@@ -31,6 +31,17 @@ internal sealed class StandIn
 
     public IApi Start(Config config = null) => Init.InitSdk(config);
 
+    /// <summary>
+    /// Starts the SDK on these lines and waits for the one device they attach.
+    /// </summary>
+    public static async Task<(StandIn Input, IApi Api, IDevice Device)> Attached(params string[] lines)
+    {
+        var input = new StandIn(lines);
+        var api = input.Start();
+        var device = Assert.Single(await Next(api.DeviceList, list => list.Count == 1));
+        return (input, api, device);
+    }
+
     public void Append(string line) => File.AppendAllText(path, line + "\n");
 
     /// <summary>
@@ -50,6 +61,8 @@ internal sealed class StandIn
 
     public static string Usage(int page, int usage, string reportType, string valueType = "absolute", int size = 1) =>
         $$"""{"usagePage":{{page}},"usage":{{usage}},"reportType":"{{reportType}}","valueType":"{{valueType}}","reportSize":{{size}}}""";
+
+    public const string HeadsetGnp = """{"type":1,"address":1,"lineStates":[7]}""";
 
     public static readonly string GnpUsages = string.Join(",", Usage(0xFF00, 1, "output", size: 32), Usage(0xFF00, 1, "input", size: 32));
 
