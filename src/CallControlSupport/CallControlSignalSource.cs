@@ -23,7 +23,7 @@ internal class CallControlSignalSource
     private readonly BehaviorSubject<bool> hasFenlarioDirectFocus;
     private readonly ILogEventStream _log;
     /// <summary>
-    /// Last values of Absolute usages keyed by usage, used to drop repeated pulse reports; written for
+    /// Last values of Absolute usages keyed by usage, used to drop repeated absolute reports; written for
     /// every report that gets through.
     /// </summary>
     private readonly Dictionary<int, byte[]> lastSeenValues = new();
