@@ -62,7 +62,7 @@ public class DiscoveryTests
     }
 
     [Fact]
-    public async Task GnpRequestTimesOutOrFailsOnNackAndTheNextStillRuns()
+    public async Task GnpRequestThatTimesOutFailsOrIsDroppedLetsTheNextRun()
     {
         var (_, _, device) = await StandIn.Attached(StandIn.Ready, StandIn.Headset("usb-4", "SN4", StandIn.HeadsetGnp));
         var requests = ((IConnectionBridge)device.CurrentConnections[0]).Requests;
@@ -72,6 +72,7 @@ public class DiscoveryTests
         var unknownCommand = new ReadCommand<int>(ReportKind.Huge, ResponseCode.Flag, _ => 0);
         var nack = await Assert.ThrowsAsync<FenlarioException>(async () => await requests.Query(unknownCommand, null));
         Assert.Equal(ErrorType.DeviceError, nack.Type);
+        requests.Query(CommandDefinitions.DeviceTypeCommand, null).Subscribe(_ => { }).Dispose();
         Assert.Equal(DeviceType.Headset, await requests.Query(CommandDefinitions.DeviceTypeCommand, null));
     }
 

@@ -17,18 +17,19 @@ namespace App.CallControl
     }
 
     /// <summary>
-    /// The lock request is written before the caller subscribes, so a reply arriving first is
+    /// The reply is listened for before the lock request is written, so a fast reply is not
     /// missed. Take(1) completes on the first reply for this transport.
     /// </summary>
     public IObservable<DTOEventCallLock> ObserveCallLock(string transportId)
     {
       var callLockAction = new DTOActionCallLock(transportId);
-      _transport.WriteAction(callLockAction);
-      return _transport
+      var reply = ObservableOperators.ShareLastAndConnect(_transport
             .ConsoleAppEvent
             .OfType<DTOEventCallLock>()
             .Where(it => it.TransportId == transportId)
-            .Take(1);
+            .Take(1));
+      _transport.WriteAction(callLockAction);
+      return reply;
     }
 
     /// <summary>

@@ -34,11 +34,26 @@ namespace App.CallControl
 
                 void helper(PacketHandler send, IObservable<GnpPacket> replies, CompletionHandler onDone)
                 {
+                    // Released once: on the response, Nack or timeout, or when the caller has
+                    // stopped waiting (then the next command must not wait for this one forever).
+                    if (wait.IsDisposed)
+                    {
+                        onDone();
+                        return;
+                    }
+                    var released = 0;
+                    void release()
+                    {
+                        if (Interlocked.Exchange(ref released, 1) == 0)
+                            onDone();
+                    }
+
                     wait.Disposable = replies
                         .FirstResponseTo(packet)
                         .ParsePackets()
                         .Timeout(TimeSpan.FromMilliseconds(timeout))
-                        .DoAfterTermination(() => onDone())
+                        .DoAfterTermination(release)
+                        .Finally(release)
                         .Subscribe(observer);
                     send(packet);
                 }
