@@ -16,5 +16,5 @@ static class NonEmptyFilters
     /// Only results whose errors contain visible text are kept.
     /// </summary>
     public static IEnumerable<EvaluationResults> WhereNotEmpty(this IEnumerable<EvaluationResults> all) =>
-        all.Where(i => string.Join(", ", i.Errors?.Values ?? []).IsNotBlank());
+        all.Where(i => i.Message().IsNotBlank());
 }

@@ -9,7 +9,7 @@ namespace CallControlSupport;
 /// Provides Extensions to <see cref="EvaluationResults"/> that is suitable to produce Errors
 /// when combined with a <see cref="JsonElement"/> (The configuration) and a <see cref="JsonSchema"/> (the schema)
 /// </summary>
-static class EvaluationResultsExtensions
+static class ValidationResultsExtensions
 {
     #region internals
 
@@ -37,12 +37,17 @@ static class EvaluationResultsExtensions
     #region outwards extensions
 
     /// <summary>
+    /// The errors of this result alone, joined: the message the older validation results carried.
+    /// </summary>
+    public static string Message(this EvaluationResults v) => string.Join(", ", v.Errors?.Values ?? []);
+
+    /// <summary>
     /// Prints all ValidationResult s in Schema message quotes
     /// </summary>
     /// <param name="e">the schema</param>
     /// <returns></returns>
     public static IEnumerable<string> DescribeNegation(this EvaluationResults v, JsonSchema e) =>
-        v.Flatten().Select(r => $"[not {e.GetStringAt(r.InstanceLocation)}] {string.Join(", ", r.Errors?.Values ?? [])}");
+        v.Flatten().Select(r => $"[not {e.GetStringAt(r.InstanceLocation)}] {r.Message()}");
 
     /// <summary>
     /// Prints all ValidationResult s in Schema message quotes
@@ -55,7 +60,7 @@ static class EvaluationResultsExtensions
         // contribute messages.
         var m = v.Details.Where(a => d.GetStringAt(a.InstanceLocation) == t)
             .SelectMany(a => a.Flatten())
-            .Select(a => string.Join(", ", a.Errors?.Values ?? []));
+            .Select(a => a.Message());
 
         // An empty selection means no branch declares this type_name, so that fact becomes the
         // only message.
@@ -89,7 +94,7 @@ static class EvaluationResultsExtensions
         var r = i != null ? v.DescribeTypeName(i, d) : v.DescribeNegation(d);
 
         // The result's own message comes first, followed by each detail as a dash bullet.
-        var by = new[] { string.Join(", ", v.Errors?.Values ?? []) }.Concat(r.Select(m => $"- {m}"));
+        var by = new[] { v.Message() }.Concat(r.Select(m => $"- {m}"));
 
         return JoinIndented(t, by!, l + 1);
     }
