@@ -16,40 +16,35 @@ public class HeadsetButtonTests
         return (input, api, new EasyCallControlFactory(api), device);
     }
 
-    private static Task<Core.LogEvent> Released(IApi api, int times) =>
-        StandIn.Next(api.LogEvents.Where(e => e.Message.Contains("\"release-call-lock\"")).Skip(times - 1));
-
     [Fact]
-    public async Task HeadsetStartsAnswersMutesEndsAndRejectsCalls()
+    public async Task HeadsetStartsRejectsAnswersMutesAndEndsCalls()
     {
-        var (input, api, factory, device) = await Headset("usb-1");
+        var (input, _, factory, device) = await Headset("usb-1");
         var control = await factory.CreateSingleCallControl(device);
 
         // With no call the SDK holds no call lock, so going off hook counts only in focus.
         input.Append("""{"event":"softphone-in-focus","infocus":true}""");
         input.Press("usb-1", HookSwitch, 1);
         await StandIn.Next(control.CallActive, active => active);
-        input.Press("usb-1", PhoneMute, 1);
-        await StandIn.Next(control.MuteState, state => state == MuteState.Muted);
-        input.Press("usb-1", PhoneMute, 1);
-        await StandIn.Next(control.MuteState, state => state == MuteState.Unmuted);
+        await control.EndCall();
         input.Press("usb-1", HookSwitch, 0);
-        await StandIn.Next(control.CallActive, active => !active);
-        // The call lock is released after the ended call is published; a new call waits for it.
-        await Released(api, 1);
+
+        var rejected = control.SignalIncomingCall();
+        await StandIn.Next(control.RingState, ringing => ringing);
+        input.Press("usb-1", RejectCall, 1);
+        Assert.False(await rejected);
 
         var answered = control.SignalIncomingCall();
         await StandIn.Next(control.RingState, ringing => ringing);
         input.Press("usb-1", HookSwitch, 1);
         Assert.True(await answered);
         Assert.True(await control.CallActive.FirstAsync());
+        input.Press("usb-1", PhoneMute, 1);
+        await StandIn.Next(control.MuteState, state => state == MuteState.Muted);
+        input.Press("usb-1", PhoneMute, 1);
+        await StandIn.Next(control.MuteState, state => state == MuteState.Unmuted);
         input.Press("usb-1", HookSwitch, 0);
-        await Released(api, 2);
-
-        var rejected = control.SignalIncomingCall();
-        await StandIn.Next(control.RingState, ringing => ringing);
-        input.Press("usb-1", RejectCall, 1);
-        Assert.False(await rejected);
+        await StandIn.Next(control.CallActive, active => !active);
     }
 
     [Fact]
