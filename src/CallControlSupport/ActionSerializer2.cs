@@ -46,11 +46,10 @@ namespace CallControlSupport
                     await task;
                     item.SuccessAction();
                 }
-                catch (FenlarioException e)
+                catch (Exception e)
                 {
-                    // Only FenlarioException is routed to the caller. Any other exception faults
-                    // the FromAsync observable and ends the Concat pipeline, and the caller's task
-                    // for that action never completes.
+                    // Every failure is routed to the caller, so the pipeline goes on with the
+                    // next queued action.
                     item.ErrorAction(e);
                 }
             })).Concat().TakeUntil(_lifecycleEvents.Disconnected).Subscribe();
@@ -92,7 +91,7 @@ namespace CallControlSupport
         {
             public Func<Task> TaskAction { get; set; }
             public Action SuccessAction { get; set; }
-            public Action<FenlarioException> ErrorAction { get; set; }
+            public Action<Exception> ErrorAction { get; set; }
         }
     }
 }

@@ -18,10 +18,10 @@ namespace CallControlSupport
                 // received.
                 ValidateLength(x);
 
-                // Skips the length byte, but maps every remaining byte, including any beyond the
-                // declared count.
+                // Skips the length byte and maps only the declared count of items.
                 return x.Payload
                     .Skip(1)
+                    .Take(x.Payload[0])
                     .Select(converter)
                     .ToList();
             }

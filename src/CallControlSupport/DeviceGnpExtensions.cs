@@ -17,7 +17,7 @@ namespace CallControlSupport
         public static IObservable<IObservableRequestor> GetGnpChannel(this IDevice device)
             => ObservableOperators.ThrowIfEmpty(device.CurrentConnections.OfType<IConnectionBridge>().ToObservable().Where(
                 bridge => GnpChannel.HasGnpDescriptor(bridge.HidChannel))
-            .Select(bridge => bridge.Requests),
+            .Select(bridge => bridge.Requests).Take(1),
             new FenlarioException("The device does not support GNP", ErrorType.UnexpectedError));
     }
 }

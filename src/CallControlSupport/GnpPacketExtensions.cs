@@ -35,8 +35,8 @@ namespace CallControlSupport
             ).Take(1);
 
         /// <summary>
-        /// Reassembles HID reports into packets; one buffer is shared by the whole stream, and the
-        /// latest packet is replayed to late subscribers.
+        /// Reassembles HID reports into packets; one buffer is shared by the whole stream, and a
+        /// late subscriber sees the packets that arrive after it joins.
         /// </summary>
         public static IObservable<GnpPacket> ParsePackets(this IObservable<HidReport> thisHidreports)
         {
@@ -55,7 +55,7 @@ namespace CallControlSupport
                     }
 
                     // Partial packets emit nothing; the next report may complete them.
-                    return Observable.Never<GnpPacket>();
+                    return Observable.Empty<GnpPacket>();
                 }
                 ));
         }

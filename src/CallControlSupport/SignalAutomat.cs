@@ -16,7 +16,7 @@ namespace CallControlSupport {
 
         readonly IObservable<bool> isCallActive;
 
-        readonly IObservable<bool> isCallMuted;
+        readonly IObservable<bool> isRinging;
 
         readonly IObservable<MuteState> muteState;
 
@@ -48,7 +48,7 @@ namespace CallControlSupport {
                 .Select(x => x.GetMuteState())
                 .DistinctUntilChanged();
 
-            isCallMuted = progress
+            isRinging = progress
                 .Select(x => x.GetCallActivity() == ConsoleState.Ringing || x.GetCallActivity() == ConsoleState.Accepting)
                 .DistinctUntilChanged();
 
@@ -68,9 +68,9 @@ namespace CallControlSupport {
 
         public IObservable<int> GetOngoingCallsStream() => ongoingCalls;
 
-        public IObservable<bool> GetIsMutedStream() => isCallActive;
+        public IObservable<bool> GetIsCallActiveStream() => isCallActive;
 
-        public IObservable<bool> GetIsOnHoldStream() => isCallMuted;
+        public IObservable<bool> GetIsRingingStream() => isRinging;
 
         public IObservable<MuteState> GetMuteStateStream() => muteState;
 

@@ -70,7 +70,7 @@ internal class SignalWaitSession
             .Timeout(TimeSpan.FromMilliseconds(1000))
             .Catch<Unit, Exception>(_ =>
             {
-                var missing = string.Join(", ", signalList.Select((type, index) => $"{type}: {index}").ToArray());
+                var missing = string.Join(", ", signalList.Select((type, index) => $"{type}: {index}").Skip(idx).ToArray());
                     
                 LogExtensions.LogMessage(_hostTelemetry, $"Missing signals for {missing}. State recovered.", LogLevel.Info, StackLayer.NetLib);
                 return Observable.Return(Unit.Default);

@@ -33,9 +33,8 @@ static class JsonExtensions
     /// <returns></returns>
     public static JV ToJsonValue(this JsonElement value)
     {
-        // This converts by reparsing the text from ToString. For objects and arrays, that text is
-        // the raw JSON.
-        return JV.Parse(value.ToString());
+        // This converts by reparsing the element's raw JSON text.
+        return JV.Parse(value.GetRawText());
     }
 
     public static JsonElement ToJsonElement(this JV value)
@@ -87,11 +86,11 @@ static class JsonCanonicalizer
         return JsonSerializer.Serialize(generic, SerializerOptions);
     }
 
-    public static Task<string> CanonicalizeFileAsync(string path)
+    public static async Task<string> CanonicalizeFileAsync(string path)
     {
         // CanonicalizeAsync reads from the reader's underlying file stream directly.
-        var stream = new StreamReader(path).BaseStream;
+        using var reader = new StreamReader(path);
 
-        return CanonicalizeAsync(stream);
+        return await CanonicalizeAsync(reader.BaseStream);
     }
 }

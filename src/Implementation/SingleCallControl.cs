@@ -49,9 +49,7 @@ internal class SingleCallControl : EasyCallBase, ISingleCallControl, IEasyCallCo
     )
     {
         _obj                   = easyCallControlFactory;
-        // This field is named CallActive, but the stream assigned to it is the one returned by
-        // GetIsMutedStream.
-        _callActive            = callControlState.GetIsMutedStream();
+        _callActive            = callControlState.GetIsCallActiveStream();
         _callInfoStateSubject  = callControlState.GetStateSubject();
     }
 

@@ -1,4 +1,6 @@
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using App.CallControl;
 using CallControlSupport;
 using Fenlario.NET.Sdk.Core.Types;
 using Fenlario.NET.Sdk.ToolsAndHelpers;
@@ -31,12 +33,16 @@ public class DiscoveryTests
     }
 
     [Fact]
-    public async Task HeadsetWithoutGnpReportIsOfTypeAny()
+    public async Task HeadsetWithoutGnpReportIsOfTypeAnyAndFailsGnpRequestsAtOnce()
     {
         var plain = StandIn.Attach("usb-2", 0x0B0E, 0x0100, "Plain Headset", "SN2", StandIn.Usage(0xFF40, 23, "output"));
-        var (_, _, device) = await StandIn.Attached(StandIn.Ready, plain);
+        var (_, api, device) = await StandIn.Attached(StandIn.Ready, plain);
 
         Assert.Equal(DeviceType.Any, device.Type);
+        var hid = ((IConnectionBridge)device.CurrentConnections[0]).HidChannel;
+        var requests = new GnpChannel(hid, new GnpLockChannel(((IApiBridge)api).TransportLayer()), "usb-2", ReportFlags.Core);
+        for (var i = 0; i < 2; i++)
+            Assert.Equal(ErrorType.DeviceError, (await Assert.ThrowsAsync<FenlarioException>(async () => await requests.Query(CommandDefinitions.DeviceTypeCommand, null, 300))).Type);
     }
 
     [Fact]
@@ -74,6 +80,19 @@ public class DiscoveryTests
         Assert.Equal(ErrorType.DeviceError, nack.Type);
         requests.Query(CommandDefinitions.DeviceTypeCommand, null).Subscribe(_ => { }).Dispose();
         Assert.Equal(DeviceType.Headset, await requests.Query(CommandDefinitions.DeviceTypeCommand, null));
+
+        // A lock granted at once hands it to the request queued behind, not to the finished one.
+        var hid = ((IConnectionBridge)device.CurrentConnections[0]).HidChannel;
+        var grantedAtOnce = new GnpChannel(hid, new GrantedAtOnce(), "usb-4", ReportFlags.Core);
+        var both = Task.WhenAll(grantedAtOnce.Query(CommandDefinitions.DeviceTypeCommand, null).ToTask(), grantedAtOnce.Query(CommandDefinitions.DeviceTypeCommand, null).ToTask());
+        Assert.Equal(new[] { DeviceType.Headset, DeviceType.Headset }, await both.WaitAsync(TimeSpan.FromSeconds(10)));
+    }
+
+    private sealed class GrantedAtOnce : IKeyValueStore
+    {
+        public IObservable<string> Read(string key) => Observable.Return(key);
+
+        public void Write(string key, string value) { }
     }
 
     [Fact]

@@ -1,5 +1,8 @@
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
+using App.CallControl;
+using CallControlSupport;
+using Implementation;
 using Fenlario.NET.Sdk.Core.Types;
 using Fenlario.NET.Sdk.Modules.EasyCallControl;
 using Fenlario.NET.Sdk.Modules.EasyCallControl.Types;
@@ -103,6 +106,24 @@ public class EasyCallControlTests
         Assert.Equal(ErrorType.SdkUsageError, await Refused(control.Hold));
         Assert.Equal(ErrorType.SdkUsageError, await Refused(control.EndCall));
         Assert.Equal(ErrorType.SdkUsageError, await Refused(control.RejectIncomingCall));
+    }
+
+    [Fact]
+    public async Task IncomingCallIsRefusedWhileAnotherSoftphoneHoldsTheLock()
+    {
+        var (_, api, device) = await StandIn.Attached(StandIn.Ready, StandIn.Headset("usb-7", "usb-7", StandIn.HeadsetGnp, callLockTaken: true));
+        var control = await new EasyCallControlFactory(api).CreateSingleCallControl(device);
+
+        Assert.Equal(ErrorType.SdkUsageError, await Refused(() => control.SignalIncomingCall().WaitAsync(TimeSpan.FromSeconds(10))));
+    }
+
+    [Fact]
+    public async Task QueuedActionThatFailsFailsItsCallerAndTheQueueGoesOn()
+    {
+        var queue = new ActionSerializer2(new EasyCallControlInstance(new CallControlStreams(), null, new LogPublisher()));
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => queue.ExecuteAsync(async () => { await Task.Yield(); throw new InvalidOperationException(); }).WaitAsync(TimeSpan.FromSeconds(5)));
+        await queue.ExecuteAsync(() => Task.CompletedTask).WaitAsync(TimeSpan.FromSeconds(5));
     }
 
     [Fact]

@@ -1,5 +1,8 @@
 using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using System.Reactive.Threading.Tasks;
 using CallControlSupport;
+using Fenlario.NET.Sdk.Comm;
 using Fenlario.NET.Sdk.ToolsAndHelpers;
 using Xunit;
 
@@ -36,6 +39,17 @@ public class GnpPacketTests
         Assert.True(buffer.HasCompletePacket());
         Assert.Equal(40, buffer.ReadPacket().Payload.Length);
         Assert.False(buffer.HasCompletePacket());
+    }
+
+    [Fact]
+    public async Task PacketStreamEndsWithItsReportsAlsoInTheMiddleOfAPacket()
+    {
+        var reports = new Subject<HidReport>();
+        var packets = reports.ParsePackets().ToList().ToTask();
+
+        reports.OnNext(new HidReport { UsagePage = 0xFF00, Usage = 1, Values = PacketSerializer.Serialize(Packet(2, 1, 2, 3)).Take(4).ToArray() });
+        reports.OnCompleted();
+        Assert.Empty(await packets.WaitAsync(TimeSpan.FromSeconds(5)));
     }
 
     [Fact]

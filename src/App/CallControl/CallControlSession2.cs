@@ -126,8 +126,8 @@ internal class CallControlSession2 : ICallControl
     public async Task<bool> TakeCallLock()
     {
         CheckConnection();
-        // Refuses when the lock is already held; the result is the last MuteState value, so the
-        // task waits for that stream to complete.
+        // Refuses when the lock is already held; MuteState() asks for the lock on every connection
+        // and completes with whether all of them granted it.
         CheckCallLockState("Trying to take the call lock, but it is already held!");
         return await lockAndMute.MuteState().LastAsync();
     }

@@ -137,12 +137,18 @@ namespace App.CallControl
             currentState.SetMuteState(MuteState.NoOngoingCalls);
             currentState.SetCallCount(0);
             // The reset state is published before the device is told to unmute, go on hook and
-            // release hold. The lock is freed only after those commands are sent.
+            // release hold. The lock is freed after those commands, also when one of them fails.
             callControlStateSubject.OnNext(currentState);
-            callControlModule.Mute(false);
-            callControlModule.OffHook(false);
-            callControlModule.Hold(false);
-            callLock.ReleaseLock();
+            try
+            {
+                callControlModule.Mute(false);
+                callControlModule.OffHook(false);
+                callControlModule.Hold(false);
+            }
+            finally
+            {
+                callLock.ReleaseLock();
+            }
         }
 
         private async Task ReleaseCall(bool withFlash)

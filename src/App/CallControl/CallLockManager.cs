@@ -64,10 +64,11 @@ namespace App.CallControl
 
         public void ReleaseLockIfHeld()
         {
-            // Unlike ReleaseLock, this ignores the call count and leaves the flag set.
+            // Unlike ReleaseLock, this ignores the call count.
             if (_isCallLocked)
             {
                 _deviceController.ReleaseCallLock();
+                _isCallLocked = false;
             }
         }
     }

@@ -30,14 +30,13 @@ namespace App.CallControl
             IServiceAccessors services,
             CallControlStreams callStateHolder,
             ILogEventStream logger,
-            bool fireInitialState = true)
+            bool outgoingFlashTriggersTransfer = true)
         {
             _logger = logger;
             _connection = connection;
             _onDisconnect = onDisconnect;
             _onMuteState = callStateHolder.GetMuteStateStream();
-            // The ring state is taken from the on-hold stream.
-            _onRingState = callStateHolder.GetIsOnHoldStream();
+            _onRingState = callStateHolder.GetIsRingingStream();
 
             _services = services;
 
@@ -51,7 +50,7 @@ namespace App.CallControl
             // The handler is built after the disconnect subscription, and only then starts
             // listening to signals.
             Monitor = new CallSignalHandler(
-                callStateHolder.GetStateSubject(), services, onSignal, fireInitialState, logger);
+                callStateHolder.GetStateSubject(), services, onSignal, outgoingFlashTriggersTransfer, logger);
 
             Monitor.SubscribeToSignals();
         }

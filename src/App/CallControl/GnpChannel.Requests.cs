@@ -55,7 +55,16 @@ namespace App.CallControl
                         .DoAfterTermination(release)
                         .Finally(release)
                         .Subscribe(observer);
-                    send(packet);
+                    try
+                    {
+                        send(packet);
+                    }
+                    catch (Exception e)
+                    {
+                        // A packet that cannot be sent fails this request and releases the queue.
+                        observer.OnError(e);
+                        wait.Dispose();
+                    }
                 }
 
                 Enqueue(helper);

@@ -120,8 +120,14 @@ namespace App.CallControl
             // stream.
             void helper(PacketHandler consumerOnc, IObservable<GnpPacket> observable, CompletionHandler producerOnDone)
             {
-                consumerOnc(packet);
-                producerOnDone();
+                try
+                {
+                    consumerOnc(packet);
+                }
+                finally
+                {
+                    producerOnDone();
+                }
             }
 
             Enqueue(helper);
@@ -139,16 +145,16 @@ namespace App.CallControl
                 // reads it.
                 store.Write(storeKey, token);
 
-                // Count is checked before RemoveAt, so "more than one" means another command waits
-                // behind the finishing head.
-                if (queue.Count > 1)
+                // The finished head is removed before the next token is asked for, so a grant that
+                // arrives at once runs the command waiting behind it.
+                if (queue.Count > 0)
                 {
-                    RequestToken();
+                    queue.RemoveAt(0);
                 }
 
                 if (queue.Count > 0)
                 {
-                    queue.RemoveAt(0);
+                    RequestToken();
                 }
             }
 

@@ -73,12 +73,8 @@ internal class IncomingCallController : CallStateBase
                 _ => task.TrySetResult(false),
                 () => task.TrySetResult(false));
         });
-        // This only catches a fault that is already present when ExecuteAsync returns. A later
-        // fault is not forwarded to the returned task.
-        if (result.IsFaulted)
-        {
-            task.SetException(result.Exception.InnerException);
-        }
+        // A fault of the queued ring, now or later (e.g. the lock is refused), fails the returned task.
+        result.ContinueWith(t => task.TrySetException(t.Exception.InnerException), TaskContinuationOptions.OnlyOnFaulted);
         return task.Task;
     }
     // Launch async ringing. Return observable to await when scenario is completed by either accepting call or timeout.
