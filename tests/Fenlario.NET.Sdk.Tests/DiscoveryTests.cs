@@ -2,6 +2,7 @@ using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using App.CallControl;
 using CallControlSupport;
+using Fenlario.NET.Sdk.Core;
 using Fenlario.NET.Sdk.Core.Types;
 using Fenlario.NET.Sdk.ToolsAndHelpers;
 using Implementation;
@@ -21,6 +22,7 @@ public class DiscoveryTests
         Assert.Equal(("Test Headset", 0x0B0E, 0x245A, "SN1", "0B0E:245A:SN1", DeviceType.Headset),
             (device.Name, device.VendorId, device.ProductId, device.SerialNumber, device.Id.ToString(), device.Type));
         Assert.Same(device, Assert.Single(api.CurrentDevices));
+        Assert.Contains(DeviceId.DeviceIdFromData(0x0B0E, 0x245A, ""), new HashSet<DeviceId> { device.Id });
         var connection = Assert.Single(device.CurrentConnections);
         Assert.Equal((ConnectionType.Usb, (IConnection)null), (connection.Type, connection.ParentConnection));
 

@@ -46,7 +46,7 @@ namespace Fenlario.NET.Sdk.Comm
                 writer.WriteStartArray();
                 for (int i = 0; i < model.Length; i++)
                 {
-                    writer.WriteValue((object)model[i]);
+                    serializer.Serialize(writer, model[i]);
                 }
                 writer.WriteEndArray();
             }

@@ -27,8 +27,7 @@ namespace Fenlario.NET.Sdk.Core
         public override bool Equals(object obj)
         {
             var comparerObj = obj as DeviceId;
-            // Prefix match both ways, so "0A12:0003:" equals "0A12:0003:ABC". Equal ids can have
-            // different hash codes, so hashed lookups may miss matches.
+            // Prefix match both ways, so "0A12:0003:" equals "0A12:0003:ABC".
             return comparerObj != null && (SubsetOf(comparerObj) || comparerObj.SubsetOf((this)));
         }
 
@@ -39,8 +38,9 @@ namespace Fenlario.NET.Sdk.Core
 
         public override int GetHashCode()
         {
+            // Every id equals each of its prefixes, down to the empty one, so only a hash code that
+            // all ids share agrees with Equals; hashed lookups then fall back to Equals.
             var hashCode = 2108858624;
-            hashCode = hashCode + EqualityComparer<string>.Default.GetHashCode(Id);
             return hashCode;
         }
 
