@@ -38,9 +38,10 @@ namespace Fenlario.NET.Sdk.Core
 
         public override int GetHashCode()
         {
-            // Every id equals each of its prefixes, down to the empty one, so only a hash code that
-            // all ids share agrees with Equals; hashed lookups then fall back to Equals.
+            // Equal ids share the shorter one as a prefix. Every id that DeviceIdFromData builds,
+            // a partial one too, starts with "VVVV:PPPP", so only that part is hashed.
             var hashCode = 2108858624;
+            hashCode = hashCode + EqualityComparer<string>.Default.GetHashCode(Id.Length > 9 ? Id.Substring(0, 9) : Id);
             return hashCode;
         }
 
