@@ -48,7 +48,7 @@ namespace CallControlSupport
             this.logger = logger;
 
             var attachEvents = transport.ConsoleAppEvent.OfType<DTOEventAttach>();
-            var directAttachments = ObservableOperators.ShareReplayLatest(attachEvents.Select(attach =>
+            var directAttachments = ObservableOperators.Share(attachEvents.Select(attach =>
             {
                 // Replay with connect starts listening for the detach at once, so a detach
                 // arriving before anyone subscribes is not lost.
@@ -65,9 +65,8 @@ namespace CallControlSupport
                 .Where(a => GnpChannel.HasGnpDescriptor(((IConnectionBridge)a.Connection).HidChannel))
                 .SelectMany(a => childAttachmentProvider(a));
 
-            // Late subscribers get the latest attachment replayed, so a subscriber joining after a
-            // device is attached still sees it.
-            attachments = ObservableOperators.ShareReplayLatest(Observable.Merge(directAttachments, childAttachments));
+            // Shared without a replay: a subscriber sees the attachments made after it joins.
+            attachments = ObservableOperators.Share(Observable.Merge(directAttachments, childAttachments));
         }
 
         private IObservable<AttachedConnection> Connect(DTOEventAttach attach, IObservable<Unit> detach, int retries = 3, int delay = 100)

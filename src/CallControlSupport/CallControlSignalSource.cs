@@ -44,9 +44,8 @@ internal class CallControlSignalSource
 
     private IObservable<ICallControlSignal> CallControlSignalObservable()
     {
-        // Shared and replaying the latest item, so both branches below use one subscription to the
-        // input.
-        var focusedStream = ObservableOperators.ShareReplayLatest(hidChannel.Input
+        // Shared, so both branches below use one subscription to the input.
+        var focusedStream = ObservableOperators.Share(hidChannel.Input
             .Where(r => r.UsagePage == 0xFF30 && r.Values.Length == 1)
             .SelectMany(report =>
                 hidChannel.FindDescriptor(report.UsagePage, report.Usage, ReportType.Input) is { } usage 

@@ -33,7 +33,7 @@ namespace CallControlSupport
         /// <summary>
         /// Emits each item after it has been removed because it disconnected, not when it is added.
         /// </summary>
-        public IObservable<T> ItemStream => removedSubject;
+        public IObservable<T> RemovedItems => removedSubject;
         public IObservable<List<T>> ListStream => _subject;
 
         public DisconnectableCollection(IObservable<T> t, ILogEventStream logger)
@@ -45,12 +45,12 @@ namespace CallControlSupport
             Items = t
                 .Select(TryAddItem)
                 .Switch()
-                .ShareReplayLatest();
+                .Share();
 
             // This subscription connects the shared stream, so items are added even when no
             // outside caller subscribes to Items.
             Items.Subscribe(RegisterItemTillDisconnect, e => ActionHelpers.Log(e));
-            ItemStream.Subscribe(item => ActionHelpers.Log(item), e => ActionHelpers.Log(e));
+            RemovedItems.Subscribe(item => ActionHelpers.Log(item), e => ActionHelpers.Log(e));
         }
 
         /// <summary>
@@ -166,7 +166,7 @@ namespace CallControlSupport
         {
             // Switch drops the branch picked before each new boolean value, so only the latest
             // choice forwards values.
-            return t.Select(bool1 => bool1 ? whenTrue : whenFalse).Switch();
+            return t.Select(condition => condition ? whenTrue : whenFalse).Switch();
         }
 
         public static IObservable<T> ThrowWhen<T>(this IObservable<T> t, Predicate<T> predicate, Func<T, Exception> e)
@@ -191,7 +191,7 @@ namespace CallControlSupport
         /// <summary>
         /// Publishes the sequence in a RefCount'ed subject
         /// </summary>
-        public static IObservable<T> ShareReplayLatest<T>(this IObservable<T> t)
+        public static IObservable<T> Share<T>(this IObservable<T> t)
         {
             // Publish keeps no values, so a late subscriber sees only items emitted after it
             // joins. The source is disposed once the last subscriber leaves.
@@ -214,23 +214,23 @@ namespace CallControlSupport
         {
             // The throwaway subscription is never disposed, so the refcount never drops to zero
             // and the source stays connected for the rest of its life.
-            var disposable = t.ShareReplayLatest();
-            disposable.Subscribe();
-            return disposable;
+            var shared = t.Share();
+            shared.Subscribe();
+            return shared;
         }
 
         public static IObservable<T> ShareLastAndConnect<T>(this IObservable<T> t)
         {
-            var disposable = t.ShareLast();
-            disposable.Subscribe();
-            return disposable;
+            var shared = t.ShareLast();
+            shared.Subscribe();
+            return shared;
         }
 
         public static IObservable<T> ShareReplayAndConnect<T>(this IObservable<T> t, int replayLastN = -1)
         {
-            var disposable = t.ShareReplay(replayLastN);
-            disposable.Subscribe();
-            return disposable;
+            var shared = t.ShareReplay(replayLastN);
+            shared.Subscribe();
+            return shared;
         }
     }
 }

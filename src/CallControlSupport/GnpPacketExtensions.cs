@@ -41,7 +41,7 @@ namespace CallControlSupport
         public static IObservable<GnpPacket> ParsePackets(this IObservable<HidReport> thisHidreports)
         {
             var memory = new PacketBuffer();
-            return ObservableOperators.ShareReplayLatest(thisHidreports.Where(r => r.UsagePage == 0xFF00 &&
+            return ObservableOperators.Share(thisHidreports.Where(r => r.UsagePage == 0xFF00 &&
                                              r.Usage == 0x1 &&
                                              r.Values.Length > 1)
                 .SelectMany(report =>

@@ -35,7 +35,7 @@ namespace Implementation
             _transport = transport;
             _logStream = logStream;
             _deviceAdded = deviceDiscovery.Devices.Items;
-            _deviceRemoved = deviceDiscovery.Devices.ItemStream;
+            _deviceRemoved = deviceDiscovery.Devices.RemovedItems;
             _deviceList = deviceDiscovery.Devices.ListStream;
             // Replayed, so factories made after the connector's ready event still read it.
             _readyEvents = ObservableOperators.ShareReplayAndConnect(transport.ConsoleAppEvent.OfType<DTOEventReady>()

@@ -37,7 +37,7 @@ namespace Implementation
             _type = type;
             _connections = new DisconnectableCollection<IConnection>(connections, logger);
             _connectionAdded = _connections.Items;
-            _connectionRemoved = _connections.ItemStream;
+            _connectionRemoved = _connections.RemovedItems;
             _connectionList = _connections.ListStream;
             // Fires once, when the list that held connections becomes empty, and is replayed to
             // later subscribers.

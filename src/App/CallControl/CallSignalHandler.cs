@@ -50,7 +50,7 @@ internal class CallSignalHandler : CallStateBase
     {
         // The stream is shared so that the two filters and the four handlers below reuse one
         // subscription. Without this, each selection pass would run once per subscriber.
-        var obs = ObservableOperators.ShareReplayLatest(CreateSignalStream());
+        var obs = ObservableOperators.Share(CreateSignalStream());
 
         var accepted = obs    
             .Where(s => s.Accept)

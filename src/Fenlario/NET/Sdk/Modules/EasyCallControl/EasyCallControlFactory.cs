@@ -41,7 +41,7 @@ namespace Fenlario.NET.Sdk.Modules.EasyCallControl {
 
             // The same wrapped signal sequence goes to both the session and the state machine, so
             // they observe one shared source.
-            var deviceSignals = ObservableOperators.ShareReplayLatest(callControl.DeviceSignals);
+            var deviceSignals = ObservableOperators.Share(callControl.DeviceSignals);
 
             var session = new CallControlSession(callControl, deviceSignals, streams, logEvents);
 
