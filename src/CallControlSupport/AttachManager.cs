@@ -106,7 +106,7 @@ namespace CallControlSupport
                 info.NameObservable = Observable.Return<string>(attach.Name);
                 info.SerialNumberObservable = Observable.Return<string>(attach.SerialNumber);
                 info.Descriptor = attach.Descriptor;
-                info.DescriptorInfo = requestor.Options;
+                info.GnpAddress = requestor.Address;
                 info.DeviceKind = deviceType;
                 // A direct USB connection has no parent, hence the null.
                 var connection = connectionProvider(connectionId, ConnectionType.Usb, hidChannel, requestor, detach, null);

@@ -20,7 +20,7 @@ namespace CallControlSupport
         /// id, vendor id and descriptor come from the parent, while pid, name and serial are
         /// queried lazily over the requestor.
         /// </summary>
-        public static ChildConnectionInfo CreateDeviceInfo(IObservableRequestor requestor, ChildConnectionInfo parentInfo, DeviceType deviceType, ReportFlags version)
+        public static ChildConnectionInfo CreateDeviceInfo(IObservableRequestor requestor, ChildConnectionInfo parentInfo, DeviceType deviceType, ReportFlags address)
         {
             var attach = new ChildConnectionInfo
             {
@@ -29,12 +29,12 @@ namespace CallControlSupport
             };
             // Each query waits 1000 ms per attempt and makes 3 retries spaced 100 ms apart, so a
             // silent device gives up after four attempts.
-            attach.PidObservable = QueryWithRetry<int>(requestor, CommandDefinitions.IntReadCommand, version, 1000, 3, 100);
-            attach.NameObservable = QueryWithRetry<string>(requestor, CommandDefinitions.StringReadCommand, version, 1000, 3, 100);
-            attach.SerialNumberObservable = QueryWithRetry<string>(requestor, CommandDefinitions.TextCommand, version, 1000, 3, 100);
+            attach.PidObservable = QueryWithRetry<int>(requestor, CommandDefinitions.ProductIdCommand, address, 1000, 3, 100);
+            attach.NameObservable = QueryWithRetry<string>(requestor, CommandDefinitions.ProductNameCommand, address, 1000, 3, 100);
+            attach.SerialNumberObservable = QueryWithRetry<string>(requestor, CommandDefinitions.SerialNumberCommand, address, 1000, 3, 100);
             attach.Descriptor = parentInfo.Descriptor;
             attach.DeviceKind = deviceType;
-            attach.DescriptorInfo = version;
+            attach.GnpAddress = address;
             return attach;
         }
 
@@ -49,20 +49,20 @@ namespace CallControlSupport
             this.connectionProvider = connectionProvider;
             this.channelProvider = channelProvider;
 
-            // Command 13 with subcommand 1 is an attach notice. Payload byte 0 is the device type
-            // and byte 1 the version, which also keys the matching detach.
+            // The Configuration command with subcommand 1 is an attach notice. Payload byte 0 is the device type
+            // and byte 1 the address, which also keys the matching detach.
             var attachIds = parent.Requests.Events
-                .Where(packet => packet.Command == 13 && packet.Subcommand == 1)
+                .Where(packet => packet.Command == (byte)ReportKind.Configuration && packet.Subcommand == 1)
                 .Select(packet => (packet.Payload[0], packet.Payload[1]));
             var childInfos = attachIds.Select(ids =>
                 attachGen(parent.Requests, info, (DeviceType)ids.Item1, (ReportFlags)ids.Item2));
 
             attachments = childInfos.Select(childInfo =>
             {
-                // A detach matches only when payload byte 1 equals this child's version, so two
-                // children with the same version would both end on one detach.
+                // A detach matches only when payload byte 1 equals this child's address, so two
+                // children with the same address would both end on one detach.
                 var detachMessage = ObservableOperators.ToUnit(parent.Requests.Events
-                    .Where(packet => packet.Command == 13 && packet.Subcommand == 2 && packet.Payload[1] == (byte)childInfo.DescriptorInfo)
+                    .Where(packet => packet.Command == (byte)ReportKind.Configuration && packet.Subcommand == 2 && packet.Payload[1] == (byte)childInfo.GnpAddress)
                     .Take(1));
                 // The child ends on whichever comes first, its own detach notice or the parent
                 // disconnecting.
@@ -82,14 +82,14 @@ namespace CallControlSupport
         }
 
         /// <summary>
-        /// Child ids combine the parent's transport id with the version, so the version must be
+        /// Child ids combine the parent's transport id with the address, so the address must be
         /// unique per parent.
         /// </summary>
         private IObservable<IConnectionBridge> CreateConnection(ChildConnectionInfo attach, IObservable<Unit> detach)
         {
-            var version = attach.DescriptorInfo;
-            var requestor = channelProvider(parent.Requests, version);
-            var connectionId = new ChildConnectionId((TransportConnectionId)parent.Id, version);
+            var address = attach.GnpAddress;
+            var requestor = channelProvider(parent.Requests, address);
+            var connectionId = new ChildConnectionId((TransportConnectionId)parent.Id, address);
             var childConnection = connectionProvider(connectionId, ConnectionType.Indirect, parent.HidChannel, requestor, detach, (IConnection)parent);
             return Observable.Return(childConnection);
         }

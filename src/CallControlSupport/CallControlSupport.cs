@@ -51,16 +51,16 @@ namespace CallControlSupport
             // Example: with Connected as the target, Code7 or Code1 match but Code9 does not.
             bool IsInLineState(ErrorCode x) => lines[x] == lineState;
 
-            var lineIsInState = session.Query<ErrorCode>(CommandDefinitions.ReadWriteFlagCommand, null, 2500).Select(IsInLineState);
+            var lineIsInState = session.Query<ErrorCode>(CommandDefinitions.LineStateCommand, null, 2500).Select(IsInLineState);
 
             // If no supported code maps to the target state, Find yields default(ErrorCode), which
             // is still sent.
             ErrorCode NextState(List<ErrorCode> supported) => supported.Find(IsInLineState);
 
-            IObservable<bool> DoSet(ErrorCode lineStatus) => session.Send<ErrorCode>(CommandDefinitions.ReadWriteFlagCommand, lineStatus, null, 2500);
+            IObservable<bool> DoSet(ErrorCode lineStatus) => session.Send<ErrorCode>(CommandDefinitions.LineStateCommand, lineStatus, null, 2500);
 
             var requestLines = Observable.Defer(() =>
-                session.Query<List<ErrorCode>>(CommandDefinitions.SupportedFeatures, null, 2500)
+                session.Query<List<ErrorCode>>(CommandDefinitions.SupportedLineStates, null, 2500)
                        .Select(NextState)
                        .Select(DoSet)
                        .Switch()
@@ -83,29 +83,29 @@ namespace App.CallControl
     /// </summary>
     internal class FilteredDeviceEventSource : IObservableRequestor
     {
-        private readonly ReportFlags _options;
+        private readonly ReportFlags _address;
         private readonly IObservable<GnpPacket> _events;
         private readonly IObservableRequestor _inner;
 
-        public ReportFlags Options => _options;
+        public ReportFlags Address => _address;
 
         public IObservable<GnpPacket> Events => _events;
 
-        public FilteredDeviceEventSource(IObservableRequestor inner, ReportFlags options)
+        public FilteredDeviceEventSource(IObservableRequestor inner, ReportFlags address)
         {
             _inner = inner;
-            _options = options;
+            _address = address;
             _events = _inner.Events.Where(IsFromSource);
         }
 
-        public void Post<E>(IEncoder<E> apdu, E p, ReportFlags? _) => _inner.Post<E>(apdu, p, Options);
+        public void Post<E>(IEncoder<E> apdu, E p, ReportFlags? _) => _inner.Post<E>(apdu, p, Address);
 
-        public IObservable<R> Query<R>(IProjection<R> apdu, ReportFlags? _, int timeOut = 2500) => _inner.Query<R>(apdu, Options, timeOut);
+        public IObservable<R> Query<R>(IProjection<R> apdu, ReportFlags? _, int timeOut = 2500) => _inner.Query<R>(apdu, Address, timeOut);
 
-        public IObservable<R> QueryWith<R, W>(IReadWriteCommand<R, W> apdu, W payload, ReportFlags? _, int timeOut = 2500) => _inner.QueryWith<R, W>(apdu, payload, Options, timeOut);
+        public IObservable<R> QueryWith<R, W>(IReadWriteCommand<R, W> apdu, W payload, ReportFlags? _, int timeOut = 2500) => _inner.QueryWith<R, W>(apdu, payload, Address, timeOut);
 
-        public IObservable<bool> Send<W>(IEncoder<W> apdu, W payload, ReportFlags? _, int timeOut = 2500) => _inner.Send<W>(apdu, payload, Options, timeOut);
+        public IObservable<bool> Send<W>(IEncoder<W> apdu, W payload, ReportFlags? _, int timeOut = 2500) => _inner.Send<W>(apdu, payload, Address, timeOut);
 
-        private bool IsFromSource(GnpPacket packet) => packet.Source == Options;
+        private bool IsFromSource(GnpPacket packet) => packet.Source == Address;
     }
 }

@@ -16,7 +16,7 @@ namespace CallControlSupport
         /// <summary>
         /// Each response byte after the length prefix is cast to ErrorCode.
         /// </summary>
-        internal static readonly IProjection<List<ErrorCode>> SupportedFeatures =
+        internal static readonly IProjection<List<ErrorCode>> SupportedLineStates =
             new ReadCommand<List<ErrorCode>>(ReportKind.Read, ResponseCode.SupportedFeatures, ByteListParsers.ToByteList(a => (ErrorCode)a));
 
         public static readonly IProjection<DeviceType> DeviceTypeCommand =
@@ -28,10 +28,10 @@ namespace CallControlSupport
                 return (DeviceType)payload[1];
             });
 
-        public static readonly IProjection<string> StringReadCommand =
+        public static readonly IProjection<string> ProductNameCommand =
             new ReadCommand<string>(ReportKind.Read, ResponseCode.StringValue, StringCodec.ReadString);
 
-        public static readonly IProjection<int> IntReadCommand =
+        public static readonly IProjection<int> ProductIdCommand =
             new ReadCommand<int>(ReportKind.Read, ResponseCode.IntValue, IntCodec.ReadUInt16);
 
         /// <summary>
@@ -39,16 +39,16 @@ namespace CallControlSupport
         /// single byte.
         /// </summary>
         internal static readonly IReadWriteCommand<ErrorCode, ErrorCode>
-            ReadWriteFlagCommand = new ReadWriteCommand<ErrorCode, ErrorCode>(ReportKind.ReadWrite, ResponseCode.Flag, a => (ErrorCode)a.Payload[0], a => new[] { (byte)a });
+            LineStateCommand = new ReadWriteCommand<ErrorCode, ErrorCode>(ReportKind.ReadWrite, ResponseCode.Flag, a => (ErrorCode)a.Payload[0], a => new[] { (byte)a });
 
         /// <summary>
         /// Shares ResponseCode.Type with DeviceTypeCommand but returns the packet source instead of
         /// the payload.
         /// </summary>
-        public static readonly IProjection<ReportFlags> DeviceCodeCommand =
+        public static readonly IProjection<ReportFlags> AddressCommand =
             new ReadCommand<ReportFlags>(ReportKind.Read, ResponseCode.Type, a => a.Source);
 
-        public static readonly IProjection<string> TextCommand =
+        public static readonly IProjection<string> SerialNumberCommand =
             new ReadCommand<string>(ReportKind.Read, ResponseCode.Text, StringCodec.ReadString);
     }
 }

@@ -85,7 +85,7 @@ namespace CallControlSupport
 
                     device.DeviceKind = parentData.DeviceInfo.DeviceKind;
                     device.Descriptor = parentData.DeviceInfo.Descriptor;
-                    device.DescriptorInfo = parentData.DeviceInfo.DescriptorInfo;
+                    device.GnpAddress = parentData.DeviceInfo.GnpAddress;
 
                     return device;
                 })

@@ -1,10 +1,11 @@
 namespace CallControlSupport;
 
 /// <summary>
-/// A string store with asynchronous reads.
+/// A lock named by a string id: Acquire emits the token once the lock is granted, and Release
+/// hands that token back.
 /// </summary>
 internal interface IKeyValueStore
 {
-    IObservable<string> Read(string key);
-    void Write(string key, string value);
+    IObservable<string> Acquire(string id);
+    void Release(string id, string token);
 }

@@ -15,13 +15,13 @@ namespace CallControlSupport
         /// <summary>
         /// 63 is the largest value the 6-bit length field can hold.
         /// </summary>
-        private static readonly int _maxMessageLengthMinus6Bits = (1 << 6) - 1;
+        private static readonly int _maxPacketLength = (1 << 6) - 1;
 
-        private bool HaveAHeader() => _bytes.Count >= _headerLength;
+        private bool HasHeader() => _bytes.Count >= _headerLength;
 
         private int GetExpectedPacketLength()
         {
-            if (!HaveAHeader())
+            if (!HasHeader())
             {
                 throw new FenlarioException(
                     "Unable to get expected packet length without a full header",
@@ -36,10 +36,10 @@ namespace CallControlSupport
 
         public void AppendData(List<byte> value)
         {
-            if (HaveAHeader())
+            if (HasHeader())
             {
                 // A masked length never exceeds 63, so this branch is never taken.
-                if (this.GetExpectedPacketLength() > _maxMessageLengthMinus6Bits)
+                if (this.GetExpectedPacketLength() > _maxPacketLength)
                 {
                     // This is an error as we must find an acceptable 
                     // header before starting to keep track of the received bytes.
@@ -55,7 +55,7 @@ namespace CallControlSupport
          */
         public bool HasCompletePacket()
         {
-            if (!HaveAHeader())
+            if (!HasHeader())
             {
                 return false;
             }

@@ -9,7 +9,7 @@ namespace CallControlSupport
         /// overflows into the type bits.
         /// </summary>
         private static int EncodeTypeAndLength(SourceKind type, int payloadLength)
-            => ((int)type << 6) + (payloadLength + 6);
+            => ((int)type << 6) + (payloadLength + PacketParser.HeaderLength);
 
         public static byte[] Serialize(GnpPacket packet)
         {

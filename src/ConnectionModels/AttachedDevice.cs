@@ -5,18 +5,18 @@ using Fenlario.NET.Sdk.DTOs.Events;
 namespace ConnectionModels
 {
     /// <summary>
-    /// Adds the report descriptor flags and the device kind to the attach event data. The values
-    /// are copied from the parent connection info.
+    /// Adds the GNP address and the device kind to the attach event data. The values are copied
+    /// from the parent connection info.
     /// </summary>
     internal class AttachedDevice : DTOEventAttach
     {
-        private ReportFlags _descriptorInfo;
+        private ReportFlags _gnpAddress;
         private DeviceType _deviceType;
 
-        public ReportFlags DescriptorInfo
+        public ReportFlags GnpAddress
         {
-            get { return _descriptorInfo; }
-            set { _descriptorInfo = value; }
+            get { return _gnpAddress; }
+            set { _gnpAddress = value; }
         }
 
         public DeviceType DeviceKind

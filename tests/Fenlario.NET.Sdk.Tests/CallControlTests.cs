@@ -117,6 +117,6 @@ public class CallControlTests
         var withLineState = (await StandIn.Next(api.DeviceList, list => list.Count == 2)).Single(d => d.SerialNumber == "SN7");
         Assert.NotNull(await factory.CreateCallControl(withLineState));
         var requests = ((IConnectionBridge)withLineState.CurrentConnections[0]).Requests;
-        Assert.Equal(ErrorCode.Invalid, await requests.Query(CommandDefinitions.ReadWriteFlagCommand, null));
+        Assert.Equal(ErrorCode.Invalid, await requests.Query(CommandDefinitions.LineStateCommand, null));
     }
 }

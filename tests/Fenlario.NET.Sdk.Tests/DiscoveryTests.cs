@@ -76,7 +76,7 @@ public class DiscoveryTests
         var requests = ((IConnectionBridge)device.CurrentConnections[0]).Requests;
 
         await Assert.ThrowsAsync<TimeoutException>(async () => await requests.Query(CommandDefinitions.DeviceTypeCommand, ReportFlags.Device, 300));
-        Assert.False(await requests.Send(CommandDefinitions.ReadWriteFlagCommand, ErrorCode.Invalid, ReportFlags.Device, 300));
+        Assert.False(await requests.Send(CommandDefinitions.LineStateCommand, ErrorCode.Invalid, ReportFlags.Device, 300));
         var unknownCommand = new ReadCommand<int>(ReportKind.Huge, ResponseCode.Flag, _ => 0);
         var nack = await Assert.ThrowsAsync<FenlarioException>(async () => await requests.Query(unknownCommand, null));
         Assert.Equal(ErrorType.DeviceError, nack.Type);
@@ -92,9 +92,9 @@ public class DiscoveryTests
 
     private sealed class GrantedAtOnce : IKeyValueStore
     {
-        public IObservable<string> Read(string key) => Observable.Return(key);
+        public IObservable<string> Acquire(string id) => Observable.Return(id);
 
-        public void Write(string key, string value) { }
+        public void Release(string id, string token) { }
     }
 
     [Fact]

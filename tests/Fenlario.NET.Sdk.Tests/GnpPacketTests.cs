@@ -55,7 +55,7 @@ public class GnpPacketTests
     [Fact]
     public async Task NackReplyBecomesADeviceError()
     {
-        var replies = new[] { Packet(2, 1), Packet(254) }.ToObservable().ParsePackets();
+        var replies = new[] { Packet(2, 1), Packet(254) }.ToObservable().ThrowOnNack();
 
         var error = await Assert.ThrowsAsync<FenlarioException>(async () => await replies.ToList());
         Assert.Equal(ErrorType.DeviceError, error.Type);

@@ -7,17 +7,17 @@ namespace App.CallControl
 {
     internal partial class GnpChannel
     {
-        public IObservable<R> Query<R>(IProjection<R> projection, ReportFlags? flags, int timeout = 2500)
-            => Request(projection, Array.Empty<byte>(), flags, timeout).Select(projection.Projection);
+        public IObservable<R> Query<R>(IProjection<R> projection, ReportFlags? address, int timeout = 2500)
+            => Request(projection, Array.Empty<byte>(), address, timeout).Select(projection.Projection);
 
-        public IObservable<R> QueryWith<R, W>(IReadWriteCommand<R, W> command, W value, ReportFlags? flags, int timeout = 2500)
-            => Request(command, command.Encoder(value), flags, timeout).Select(command.Projection);
+        public IObservable<R> QueryWith<R, W>(IReadWriteCommand<R, W> command, W value, ReportFlags? address, int timeout = 2500)
+            => Request(command, command.Encoder(value), address, timeout).Select(command.Projection);
 
         /// <summary>
         /// True when the device answers, false when it does not answer within the timeout.
         /// </summary>
-        public IObservable<bool> Send<W>(IEncoder<W> encoder, W value, ReportFlags? flags, int timeout = 2500)
-            => Request(encoder, encoder.Encoder(value), flags, timeout)
+        public IObservable<bool> Send<W>(IEncoder<W> encoder, W value, ReportFlags? address, int timeout = 2500)
+            => Request(encoder, encoder.Encoder(value), address, timeout)
                 .Select(_ => true)
                 .Catch<bool, TimeoutException>(_ => Observable.Return(false));
 
@@ -25,14 +25,14 @@ namespace App.CallControl
         /// Each subscription queues one Request packet; it is sent while the GNP lock token is held,
         /// and the queue moves on when its response, a Nack or the timeout ends the wait.
         /// </summary>
-        private IObservable<GnpPacket> Request(IByteValues command, byte[] payload, ReportFlags? flags, int timeout)
+        private IObservable<GnpPacket> Request(IByteValues command, byte[] payload, ReportFlags? address, int timeout)
             => Observable.Create<GnpPacket>(observer =>
             {
-                var packet = new GnpPacket(flags ?? Options, ReportFlags.None, SourceKind.Request,
+                var packet = new GnpPacket(address ?? Address, ReportFlags.None, SourceKind.Request,
                     command.Index, command.Channel, payload, NextSequence());
                 var wait = new SingleAssignmentDisposable();
 
-                void helper(PacketHandler send, IObservable<GnpPacket> replies, CompletionHandler onDone)
+                void run(PacketHandler send, IObservable<GnpPacket> replies, CompletionHandler onDone)
                 {
                     // Released once: on the response, Nack or timeout, or when the caller has
                     // stopped waiting (then the next command must not wait for this one forever).
@@ -50,7 +50,7 @@ namespace App.CallControl
 
                     wait.Disposable = replies
                         .FirstResponseTo(packet)
-                        .ParsePackets()
+                        .ThrowOnNack()
                         .Timeout(TimeSpan.FromMilliseconds(timeout))
                         .DoAfterTermination(release)
                         .Finally(release)
@@ -67,7 +67,7 @@ namespace App.CallControl
                     }
                 }
 
-                Enqueue(helper);
+                Enqueue(run);
                 return wait;
             });
     }

@@ -11,14 +11,13 @@ namespace App.CallControl
     internal partial class GnpChannel : IObservableRequestor
     {
         /// <summary>
-        /// Packet flags used by Post when the caller passes null options.
+        /// GNP address used when the caller passes none.
         /// </summary>
-        private readonly ReportFlags defaultOptions;
+        private readonly ReportFlags defaultAddress;
 
         private readonly IObservable<GnpPacket> packets;
         /// <summary>
-        /// Only parsed packets whose type is zero; ParsePackets and WhereTypeIsZero are extensions
-        /// whose filtering is not shown here.
+        /// Only the parsed packets of type Event.
         /// </summary>
         private readonly IObservable<GnpPacket> events;
 
@@ -35,24 +34,24 @@ namespace App.CallControl
         private readonly List<Action<PacketHandler, IObservable<GnpPacket>, CompletionHandler>> queue =
             new List<Action<PacketHandler, IObservable<GnpPacket>, CompletionHandler>>();
 
-        private readonly IKeyValueStore store;
+        private readonly IKeyValueStore gnpLock;
         /// <summary>
-        /// Key under which the shared lock token is read and written back in the store.
+        /// Id of the GNP lock, the connection's transport id; the granted token is released under it.
         /// </summary>
-        private readonly string storeKey;
+        private readonly string lockId;
 
-        public GnpChannel(IHidChannel channel, IKeyValueStore keyValueStore, string key, ReportFlags options, byte initialSequence = 0)
+        public GnpChannel(IHidChannel channel, IKeyValueStore gnpLock, string lockId, ReportFlags address, byte initialSequence = 0)
         {
             hidChannel = channel;
-            store = keyValueStore;
-            storeKey = key;
-            defaultOptions = options;
+            this.gnpLock = gnpLock;
+            this.lockId = lockId;
+            defaultAddress = address;
             packets = hidChannel.Input.ParsePackets();
-            events = packets.WhereTypeIsZero();
+            events = packets.WhereIsEvent();
             sequence = initialSequence;
         }
 
-        public ReportFlags Options => defaultOptions;
+        public ReportFlags Address => defaultAddress;
 
         public IObservable<GnpPacket> Events => events;
 
@@ -76,9 +75,9 @@ namespace App.CallControl
         /// </summary>
         private int NextSequence()
         {
-            var partId = (int)sequence;
+            var current = (int)sequence;
             sequence++;
-            return partId;
+            return current;
         }
 
         /// <summary>
@@ -98,17 +97,17 @@ namespace App.CallControl
 
         private void RequestToken()
         {
-            store.Read(storeKey).Subscribe(OnToken);
+            gnpLock.Acquire(lockId).Subscribe(OnToken);
         }
 
         /// <summary>
         /// The packet is built now, so the encoder runs at call time even though sending waits for
         /// the token.
         /// </summary>
-        public void Post<E>(IEncoder<E> encoder, E value, ReportFlags? options)
+        public void Post<E>(IEncoder<E> encoder, E value, ReportFlags? address)
         {
             var packet = new GnpPacket(
-                options ?? Options,
+                address ?? Address,
                 0,
                 0,
                 encoder.Index,
@@ -118,19 +117,19 @@ namespace App.CallControl
 
             // A post expects no response: it sends once and completes at once, ignoring the packet
             // stream.
-            void helper(PacketHandler consumerOnc, IObservable<GnpPacket> observable, CompletionHandler producerOnDone)
+            void run(PacketHandler send, IObservable<GnpPacket> replies, CompletionHandler onDone)
             {
                 try
                 {
-                    consumerOnc(packet);
+                    send(packet);
                 }
                 finally
                 {
-                    producerOnDone();
+                    onDone();
                 }
             }
 
-            Enqueue(helper);
+            Enqueue(run);
         }
 
         /// <summary>
@@ -143,7 +142,7 @@ namespace App.CallControl
             {
                 // Writes the token back first so the lock is released before the next request
                 // reads it.
-                store.Write(storeKey, token);
+                gnpLock.Release(lockId, token);
 
                 // The finished head is removed before the next token is asked for, so a grant that
                 // arrives at once runs the command waiting behind it.
@@ -161,9 +160,9 @@ namespace App.CallControl
             // A token that arrives with an empty queue is neither used nor written back.
             if (queue.Count > 0)
             {
-                Action<PacketHandler, IObservable<GnpPacket>, CompletionHandler> doCmd = queue[0];
+                Action<PacketHandler, IObservable<GnpPacket>, CompletionHandler> command = queue[0];
 
-                doCmd(SendPacket, packets, OnDone);
+                command(SendPacket, packets, OnDone);
             }
         }
 

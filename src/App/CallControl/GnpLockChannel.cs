@@ -25,7 +25,7 @@ namespace App.CallControl
             _tokens = ObservableOperators.ShareReplayAndConnect(_transport.ConsoleAppEvent.OfType<DTOEventGnpLockAcquired>().Select(e => e.Token), 1);
         }
 
-        public IObservable<string> Read(string id)
+        public IObservable<string> Acquire(string id)
         {
             var newToken = Guid.NewGuid().ToString();
 
@@ -41,9 +41,9 @@ namespace App.CallControl
         }
 
         /// <summary>
-        /// Releases the lock named by id; the token must be the one Read returned.
+        /// Releases the lock named by id; the token must be the one Acquire returned.
         /// </summary>
-        public void Write(string id, string token)
+        public void Release(string id, string token)
         {
             var action = new DTOActionGNPRelease { Id = id, Token = token };
             _transport.WriteAction(action);
