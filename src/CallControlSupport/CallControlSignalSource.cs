@@ -19,8 +19,8 @@ internal class CallControlSignalSource
 {
     private readonly IHidChannel hidChannel;
     private readonly IObservable<Unit> onDisconnect;
-    private readonly IObservable<bool> callLockState;
-    private readonly BehaviorSubject<bool> hasFenlarioDirectFocus;
+    private readonly IObservable<bool> softphoneInFocus;
+    private readonly BehaviorSubject<bool> hasCallLock;
     private readonly ILogEventStream _log;
     /// <summary>
     /// Last values of Absolute usages keyed by usage, used to drop repeated absolute reports; written for
@@ -28,12 +28,12 @@ internal class CallControlSignalSource
     /// </summary>
     private readonly Dictionary<int, byte[]> lastSeenValues = new();
 
-    public CallControlSignalSource(IHidChannel hidChannel, IObservable<Unit> onDisconnect, IObservable<bool> callLockState, BehaviorSubject<bool> hasFenlarioDirectFocus, ILogEventStream log)
+    public CallControlSignalSource(IHidChannel hidChannel, IObservable<Unit> onDisconnect, IObservable<bool> softphoneInFocus, BehaviorSubject<bool> hasCallLock, ILogEventStream log)
     {
         this.hidChannel = hidChannel;
         this.onDisconnect = onDisconnect;
-        this.callLockState = callLockState;
-        this.hasFenlarioDirectFocus = hasFenlarioDirectFocus;
+        this.softphoneInFocus = softphoneInFocus;
+        this.hasCallLock = hasCallLock;
         _log = log;
     }
 
@@ -45,7 +45,7 @@ internal class CallControlSignalSource
     private IObservable<ICallControlSignal> CallControlSignalObservable()
     {
         // Shared, so both branches below use one subscription to the input.
-        var focusedStream = ObservableOperators.Share(hidChannel.Input
+        var reports = ObservableOperators.Share(hidChannel.Input
             .Where(r => r.UsagePage == 0xFF30 && r.Values.Length == 1)
             .SelectMany(report =>
                 hidChannel.FindDescriptor(report.UsagePage, report.Usage, ReportType.Input) is { } usage 
@@ -56,11 +56,11 @@ internal class CallControlSignalSource
             .Do(reportAndValueType => lastSeenValues[reportAndValueType.report.Usage] = reportAndValueType.report.Values)
             .TakeUntil(onDisconnect));
         
-        // Without the lock, only usages 32 and 36 pass, gated by callLockState; with the lock,
-        // every filtered report passes.
-        var observable = callLockState.SwitchOnCondition(focusedStream, Observable.Empty<(HidReport report, HidValueType type)>())
-            .Where(reportAndValueType => InUse.Contains(reportAndValueType.report.Usage) && !hasFenlarioDirectFocus.Value)
-            .Merge(focusedStream.Where(reportAndValueType => hasFenlarioDirectFocus.Value));
+        // Without the lock, only the hook switch and redial pass, and only while the softphone is in
+        // focus; with the lock, every filtered report passes.
+        var observable = softphoneInFocus.SwitchOnCondition(reports, Observable.Empty<(HidReport report, HidValueType type)>())
+            .Where(reportAndValueType => UsagesWithoutCallLock.Contains(reportAndValueType.report.Usage) && !hasCallLock.Value)
+            .Merge(reports.Where(reportAndValueType => hasCallLock.Value));
         // Any error is logged and ends the signal stream quietly; a value above 0 counts as
         // active.
         return observable.Select(report => new CallControlSignal(report.report.Usage, report.report.Values[0] > 0, report.type)).Catch<ICallControlSignal, Exception>(exception => { LogExtensions.LogException(_log, exception, StackLayer.NetLib); return Observable.Empty<ICallControlSignal>(); });
@@ -78,5 +78,5 @@ internal class CallControlSignalSource
     private bool IsChangedPulse(HidReport report, HidValueType id) =>
         id == HidValueType.Absolute && (!lastSeenValues.TryGetValue(report.Usage, out var lastValue) || !Enumerable.SequenceEqual(lastValue, report.Values));
 
-    private static readonly int[] InUse = { 32, 36 };
+    private static readonly int[] UsagesWithoutCallLock = { (int)SignalType.HookSwitch, (int)SignalType.Redial };
 }

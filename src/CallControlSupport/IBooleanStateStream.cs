@@ -1,11 +1,12 @@
 namespace CallControlSupport;
 
 /// <summary>
-/// Refresh asks for the current ring and mute states to be emitted again.
+/// The call lock of a device: HasCallLock tells whether it is held, AcquireCallLock asks for it and
+/// emits whether it was granted, and ReleaseCallLock gives it back.
 /// </summary>
 internal interface IBooleanStateStream
 {
-    IObservable<bool> RingState { get; }
-    IObservable<bool> MuteState();
-    void Refresh();
+    IObservable<bool> HasCallLock { get; }
+    IObservable<bool> AcquireCallLock();
+    void ReleaseCallLock();
 }

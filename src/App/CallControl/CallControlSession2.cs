@@ -26,12 +26,12 @@ internal class CallControlSession2 : ICallControl
     private readonly IObservable<Unit> onDisconnect;
     private readonly IConnection connection;
     private readonly IHidChannel hid;
-    private readonly IBooleanStateStream lockAndMute;
+    private readonly IBooleanStateStream callLock;
     /// <summary>
-    /// Starts false, so no command except TakeCallLock is allowed until the ring-state stream
-    /// reports the lock as held.
+    /// Starts false, so no command except TakeCallLock is allowed until HasCallLock reports the
+    /// lock as held.
     /// </summary>
-    private readonly BehaviorSubject<bool> hasFenlarioDirectFocus = new(false);
+    private readonly BehaviorSubject<bool> hasCallLock = new(false);
     private bool isDisconnected;
 
     public IObservable<ICallControlSignal> DeviceSignals => deviceSignals;
@@ -42,15 +42,15 @@ internal class CallControlSession2 : ICallControl
 
     private readonly ILogEventStream log;
 
-    public CallControlSession2(IConnection connection, IHidChannel hid, IObservable<Unit> disconnectEvents, IBooleanStateStream lockAndMute, IObservable<bool> hasFenlarioDirectFocus, ILogEventStream log)
+    public CallControlSession2(IConnection connection, IHidChannel hid, IObservable<Unit> disconnectEvents, IBooleanStateStream callLock, IObservable<bool> softphoneInFocus, ILogEventStream log)
     {
         this.log = log;
-        this.lockAndMute = lockAndMute;
-        // The lock-held flag mirrors RingState, so it changes only when that stream emits.
-        lockAndMute.RingState.Subscribe(this.hasFenlarioDirectFocus);
+        this.callLock = callLock;
+        // The lock-held flag mirrors HasCallLock, so it changes only when that stream emits.
+        callLock.HasCallLock.Subscribe(hasCallLock);
         this.connection = connection;
         this.hid = hid;
-        var callControlSignalProducer = new CallControlSignalSource(hid, disconnectEvents, hasFenlarioDirectFocus, this.hasFenlarioDirectFocus, log);
+        var callControlSignalProducer = new CallControlSignalSource(hid, disconnectEvents, softphoneInFocus, hasCallLock, log);
         deviceSignals = callControlSignalProducer.CreateSignals();
         onDisconnect = disconnectEvents;
 
@@ -64,7 +64,7 @@ internal class CallControlSession2 : ICallControl
     public void Hold(bool shouldHold)
     {
         CheckConnection();
-        CheckDirectFocusState("The hold state can only be modified when the call lock is held.");
+        CheckCallLockHeld("The hold state can only be modified when the call lock is held.");
         var usage = hid.FindDescriptor(0xFF40, 32, ReportType.Output);
         if (usage == null)
             throw new FenlarioException($"Device {Connection.Device.Name} does not support any hold functionality.",
@@ -75,7 +75,7 @@ internal class CallControlSession2 : ICallControl
     public void Mute(bool shouldMute)
     {
         CheckConnection();
-        CheckDirectFocusState("The mute state can only be modified when the call lock is held.");
+        CheckCallLockHeld("The mute state can only be modified when the call lock is held.");
         // Usage 33 is tried first and 9 is the fallback; whichever is found gets the value.
         var usage = hid.FindDescriptor(0xFF40, 33, ReportType.Output)
                     ?? hid.FindDescriptor(0xFF40, 9, ReportType.Output);
@@ -88,7 +88,7 @@ internal class CallControlSession2 : ICallControl
     public void OffHook(bool isOffHook)
     {
         CheckConnection();
-        CheckDirectFocusState("Calls can only be started and stopped when the call lock is held.");
+        CheckCallLockHeld("Calls can only be started and stopped when the call lock is held.");
         var usage = hid.FindDescriptor(0xFF40, 23, ReportType.Output);
         if (usage == null)
             throw new FenlarioException($"Device {Connection.Device.Name} does not support any offHook functionality.",
@@ -99,7 +99,7 @@ internal class CallControlSession2 : ICallControl
     public void Ring(bool shouldRing)
     {
         CheckConnection();
-        CheckDirectFocusState("The ringer state can only be modified when the call lock is held.");
+        CheckCallLockHeld("The ringer state can only be modified when the call lock is held.");
         // Either usage alone is enough; when both exist the LED report is written before the
         // telephony one.
         var usageTelephony = hid.FindDescriptor(0xFF40, 24, ReportType.Output);
@@ -117,19 +117,19 @@ internal class CallControlSession2 : ICallControl
     public void ReleaseCallLock()
     {
         CheckConnection();
-        // Refresh is sent only while the lock is held; the flag is cleared only by RingState
+        // The release is sent only while the lock is held; the flag is cleared only by HasCallLock
         // emitting again.
-        CheckDirectFocusState("Trying to release the call lock, but it is not held!");
-        lockAndMute.Refresh();
+        CheckCallLockHeld("Trying to release the call lock, but it is not held!");
+        callLock.ReleaseCallLock();
     }
 
     public async Task<bool> TakeCallLock()
     {
         CheckConnection();
-        // Refuses when the lock is already held; MuteState() asks for the lock on every connection
+        // Refuses when the lock is already held; AcquireCallLock() asks for it on every connection
         // and completes with whether all of them granted it.
-        CheckCallLockState("Trying to take the call lock, but it is already held!");
-        return await lockAndMute.MuteState().LastAsync();
+        CheckCallLockNotHeld("Trying to take the call lock, but it is already held!");
+        return await callLock.AcquireCallLock().LastAsync();
     }
 
     private void CheckConnection()
@@ -140,15 +140,15 @@ internal class CallControlSession2 : ICallControl
                 ErrorType.SdkUsageError);
     }
 
-    private void CheckCallLockState(string callStateMessage)
+    private void CheckCallLockNotHeld(string callStateMessage)
     {
-        if (hasFenlarioDirectFocus.Value)
+        if (hasCallLock.Value)
             throw new FenlarioException(callStateMessage, ErrorType.SdkUsageError);
     }
 
-    private void CheckDirectFocusState(string callStateMessage)
+    private void CheckCallLockHeld(string callStateMessage)
     {
-        if (!hasFenlarioDirectFocus.Value)
+        if (!hasCallLock.Value)
             throw new FenlarioException(callStateMessage, ErrorType.SdkUsageError);
     }
 
@@ -158,18 +158,18 @@ internal class CallControlSession2 : ICallControl
     private static byte[] GetBoolAsHidValue(bool value) => new[] { value ? (byte)1 : (byte)0 };
 
 
-    internal static IObservable<ICallControl> Create(IDevice device, bool hasLockingCapabilities, IObservable<bool> callLockState, ITransport transport, ILogEventStream log)
+    internal static IObservable<ICallControl> Create(IDevice device, bool hasLockingCapabilities, IObservable<bool> softphoneInFocus, ITransport transport, ILogEventStream log)
     {
         var connection = DeviceConnectionHelper.GetPreferredConnection(device);
-        var lockAndMute = new CallLockManager2(new CallLockTransport(transport), device, log);
+        var callLock = new CallLockManager2(new CallLockTransport(transport), device, log);
         var hidChannel = ((IConnectionBridge)connection).HidChannel;
         var requests = ((IConnectionBridge)connection).Requests;
         
         // With locking capabilities the session is created at once; otherwise it waits for the
         // feature-report probe, and if the probe emits nothing no session is produced.
         return hasLockingCapabilities
-            ? Observable.Return(new CallControlSession2(connection, hidChannel, connection.OnDisconnect, lockAndMute, callLockState, log))
-            : FeatureReportDetector.ProbeFeatureReport(hidChannel, requests).Select(_ => new CallControlSession2(connection, hidChannel, connection.OnDisconnect, lockAndMute, callLockState, log));
+            ? Observable.Return(new CallControlSession2(connection, hidChannel, connection.OnDisconnect, callLock, softphoneInFocus, log))
+            : FeatureReportDetector.ProbeFeatureReport(hidChannel, requests).Select(_ => new CallControlSession2(connection, hidChannel, connection.OnDisconnect, callLock, softphoneInFocus, log));
     }
 
     private void SetIsDisconnected(bool disconnected)

@@ -26,36 +26,36 @@ namespace App.CallControl
     private readonly BehaviorSubject<HashSet<string>> _activeConnectionIds = new(new HashSet<string>());
 
     private readonly Subject<Unit>
-      _acquiredNothing = new();
+      _lockTrackingEnded = new();
 
     private void AcquireLockOnNewConnections()
     {
       _device.ConnectionAdded
-             .TakeUntil(_acquiredNothing)
+             .TakeUntil(_lockTrackingEnded)
              .Subscribe(AcquireLockForConnection);
     }
 
     private void ReleaseLockOnRemovedConnections()
     {
       _device.ConnectionRemoved
-             .TakeUntil(_acquiredNothing)
+             .TakeUntil(_lockTrackingEnded)
              .Subscribe(RemoveAndReleaseLock);
     }
 
     /// <summary>
-    /// Signalling _acquiredNothing first stops the add/remove subscriptions and in-flight retries
+    /// Signalling _lockTrackingEnded first stops the add/remove subscriptions and in-flight retries
     /// before every held lock is released.
     /// </summary>
-    public void Refresh()
+    public void ReleaseCallLock()
     {
-      _acquiredNothing.OnNext(Unit.Default);
+      _lockTrackingEnded.OnNext(Unit.Default);
       List<string> connids = _activeConnectionIds.Value.ToList();
       connids.ForEach(ReleaseLockForConnection);
       _activeConnectionIds.Value.Clear();
       _activeConnectionIds.OnNext( _activeConnectionIds.Value);
     }
 
-    public IObservable<bool> RingState => _hasLockOnDevice;
+    public IObservable<bool> HasCallLock => _hasLockOnDevice;
 
     public CallLockManager2(ICallLockStream lockHandling, IDevice dev, ILogEventStream logger)
     {
@@ -73,7 +73,7 @@ namespace App.CallControl
       // reports the device as unlocked.
       if ((_activeConnectionIds.Value.Count == 0) || (_device.CurrentConnections.Count == 0))
       {
-        _acquiredNothing.OnNext(Unit.Default);
+        _lockTrackingEnded.OnNext(Unit.Default);
         _hasLockOnDevice.OnNext( false);
       }
     }
@@ -101,7 +101,7 @@ namespace App.CallControl
     private void AcquireLockForConnection(IConnection connection)
     {
       LockConnection(connection)
-        .TakeUntil(_acquiredNothing)
+        .TakeUntil(_lockTrackingEnded)
         .Select(AddTransportId)
         .RetryWhen(ObservableOperators.CreateRetryDelay(3, 500))
         .Subscribe(_ => { }, HandleFailureToAcquireCallLock, () => { });
@@ -119,7 +119,7 @@ namespace App.CallControl
       ReleaseLockForConnection(connection.Id.TransportId);
     }
 
-    public IObservable<bool> MuteState()
+    public IObservable<bool> AcquireCallLock()
     {
       var connections = _device.CurrentConnections;
       var acquiredIds = new HashSet<string>();
@@ -151,7 +151,7 @@ namespace App.CallControl
         // false is emitted.
         if (acquiredIds.Count != connections.Count)
         {
-          Refresh();
+          ReleaseCallLock();
           return false;
         }
 
