@@ -64,9 +64,9 @@ namespace CallControlSupport
             var tcs = new TaskCompletionSource<Unit>();
             try
             {
-                // If the lifecycle reset throws, the action is never queued and the returned task
+                // If the lifecycle is torn down, the action is never queued and the returned task
                 // faults at once with that exception.
-                _lifecycleEvents.Reset();
+                _lifecycleEvents.ThrowIfTornDown();
             }
             catch (Exception e)
             {
@@ -75,15 +75,15 @@ namespace CallControlSupport
             }
 
 
-            var con = new QueuedAction();
-            con.TaskAction = action;
-            con.SuccessAction = () => tcs.TrySetResult(Unit.Default);
-            con.ErrorAction = (e) => tcs.TrySetException(e);
+            var queued = new QueuedAction();
+            queued.TaskAction = action;
+            queued.SuccessAction = () => tcs.TrySetResult(Unit.Default);
+            queued.ErrorAction = (e) => tcs.TrySetException(e);
 
 
             // Once the pipeline has stopped after a disconnect, items pushed here are never run
             // and the returned task stays pending.
-            _queue.OnNext(con);
+            _queue.OnNext(queued);
             return tcs.Task;
         }
 

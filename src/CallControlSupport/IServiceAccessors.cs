@@ -3,15 +3,15 @@ using App.CallControl;
 namespace CallControlSupport;
 
 /// <summary>
-/// Returns the controllers for one connection; each method name does not match the type it returns.
+/// Returns the controllers for one connection.
 /// </summary>
 internal interface IServiceAccessors
 {
-    CallController GetCallControl();
-    MuteController GetCallSignals();
-    IncomingCallController GetRegistration();
-    HoldController GetChannel();
-    HoldController2 GetDiscovery();
-    CallStateCoordinator GetConfig();
+    CallController GetCallController();
+    MuteController GetMuteController();
+    IncomingCallController GetIncomingCallController();
+    HoldController GetHoldController();
+    HoldController2 GetSwapController();
+    CallStateCoordinator GetStateCoordinator();
     ILifecycleEvents GetLifecycle();
 }

@@ -24,7 +24,7 @@ namespace CallControlSupport {
 
         readonly IObservable<Unit> swapRequest;
 
-        readonly BehaviorSubject<CallControlSnapshot> progressReportSubject = new BehaviorSubject<CallControlSnapshot>(
+        readonly BehaviorSubject<CallControlSnapshot> stateSubject = new BehaviorSubject<CallControlSnapshot>(
             new CallControlSnapshot());
 
         readonly Subject<Unit> callForceDisconnectedSubject = new Subject<Unit>();
@@ -32,7 +32,7 @@ namespace CallControlSupport {
         internal CallControlStreams() {
             // Once the force-disconnect subject emits, every derived stream completes, even if the
             // snapshot subject continues.
-            var progress = progressReportSubject.TakeUntil(callForceDisconnectedSubject);
+            var progress = stateSubject.TakeUntil(callForceDisconnectedSubject);
 
             // DistinctUntilChanged drops repeated values, so a new snapshot with an unchanged
             // count emits nothing here.
@@ -64,7 +64,7 @@ namespace CallControlSupport {
                 .Skip(1);
         }
 
-        public BehaviorSubject<CallControlSnapshot> GetStateSubject() => this.progressReportSubject;
+        public BehaviorSubject<CallControlSnapshot> GetStateSubject() => this.stateSubject;
 
         public IObservable<int> GetOngoingCallsStream() => ongoingCalls;
 
@@ -87,7 +87,7 @@ namespace CallControlSupport {
         public void Complete() {
             this.callForceDisconnectedSubject.OnNext(Unit.Default);
             this.callForceDisconnectedSubject.OnCompleted();
-            this.progressReportSubject.OnCompleted();
+            this.stateSubject.OnCompleted();
         }
     }
 
@@ -112,7 +112,7 @@ namespace CallControlSupport {
             SetMuteState(MuteState.NoOngoingCalls);
             SetHoldState(HoldState.NoOngoingCalls);
             SetCallActivity(default(ConsoleState));
-            SignalTypes = Array.Empty<(SignalType, bool)>();
+            AwaitedSignals = Array.Empty<(SignalType, bool)>();
             SetRevision(0);
         }
 
@@ -132,7 +132,7 @@ namespace CallControlSupport {
 
         public void SetCallActivity(ConsoleState value) => callActivity = value;
 
-        public (SignalType, bool)[] SignalTypes {
+        public (SignalType, bool)[] AwaitedSignals {
             get { return signalTypes; }
             set { signalTypes = value; }
         }

@@ -9,24 +9,24 @@ using Fenlario.NET.Sdk.Modules.CallControl.Signals;
 namespace CallControlSupport;
 
 /// <summary>
-/// Awaits a device_--> host signal with the given value
+/// Awaits device-to-host signals with the given values
 /// </summary>
 internal class SignalWaitSession
 {
     private readonly IObservable<ICallControlSignal> _signalObservable;
     private readonly BehaviorSubject<CallControlSnapshot> _callControlState;
-    private readonly ILogEventStream _hostTelemetry;
+    private readonly ILogEventStream _logger;
 
     public SignalWaitSession
     (
         IObservable<ICallControlSignal>      signalObservable,
         BehaviorSubject<CallControlSnapshot> callControlState,
-        ILogEventStream                      hostTelemetry
+        ILogEventStream                      logger
     )
     {
         _signalObservable      = signalObservable;
         _callControlState      = callControlState;
-        _hostTelemetry         = hostTelemetry;
+        _logger                = logger;
     }
 
     /// <summary>
@@ -34,7 +34,7 @@ internal class SignalWaitSession
     /// </summary>
     public IObservable<Unit> WaitForSignals((SignalType type, bool value)[] signalList)
     {
-        // An empty list completes at once and leaves SignalTypes unchanged.
+        // An empty list completes at once and leaves AwaitedSignals unchanged.
         if( signalList.Length == 0 )
         {
             return Observable.Return(Unit.Default);
@@ -42,13 +42,13 @@ internal class SignalWaitSession
 
         // The expected signals are published before the subscription starts, so that
         // CallSignalHandler ignores them while they are awaited.
-        _callControlState.Value.SignalTypes = signalList;
+        _callControlState.Value.AwaitedSignals = signalList;
         _callControlState.OnNext(_callControlState.Value);
 
         var idx = 0;
 
         return _signalObservable
-            .SelectMany(a =>
+            .SelectMany(signal =>
             {
                 // The awaited signals must arrive in list order. For example, with list
                 // [(HookSwitch,true),(PhoneMute,true)], a PhoneMute that arrives first is skipped,
@@ -56,9 +56,9 @@ internal class SignalWaitSession
                 var type  = signalList[idx].type;
                 var value = signalList[idx].value;
 
-                if (a.Type == type && a.Value == value)
+                if (signal.Type == type && signal.Value == value)
                 {
-                    LogExtensions.LogMessage(_hostTelemetry, $"Resolve awaited signal: {type} [{value}]", LogLevel.Info, StackLayer.NetLib);
+                    LogExtensions.LogMessage(_logger, $"Resolve awaited signal: {type} [{value}]", LogLevel.Info, StackLayer.NetLib);
                     // The idx counter is shared by the returned observable, so subscribing twice
                     // would advance the same counter from both subscriptions.
                     idx++;
@@ -72,14 +72,14 @@ internal class SignalWaitSession
             {
                 var missing = string.Join(", ", signalList.Select((type, index) => $"{type}: {index}").Skip(idx).ToArray());
                     
-                LogExtensions.LogMessage(_hostTelemetry, $"Missing signals for {missing}. State recovered.", LogLevel.Info, StackLayer.NetLib);
+                LogExtensions.LogMessage(_logger, $"Missing signals for {missing}. State recovered.", LogLevel.Info, StackLayer.NetLib);
                 return Observable.Return(Unit.Default);
             })
             .Finally(() =>
             {
                 // Whether the wait completes, times out or is disposed, the awaited list is
                 // cleared and republished so that device signals are accepted again.
-                _callControlState.Value.SignalTypes = [];
+                _callControlState.Value.AwaitedSignals = [];
                 _callControlState.OnNext(_callControlState.Value);
             });
     }

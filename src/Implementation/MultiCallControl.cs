@@ -53,20 +53,20 @@ namespace Implementation {
         /// This queues the start through the session's call controller instead of starting the call
         /// directly.
         /// </summary>
-        public override Task StartCall() => this.session.GetCallControl().QueueStartCall();
+        public override Task StartCall() => this.session.GetCallController().QueueStartCall();
 
         /// <summary>
         /// By default, accepting an incoming call ends the current call. Callers must pass a
         /// different behavior to keep it.
         /// </summary>
-        public Task AcceptIncomingCall(AcceptIncomingCallBehavior behavior = AcceptIncomingCallBehavior.EndCurrent) => session.GetRegistration().Accept(behavior, false);
+        public Task AcceptIncomingCall(AcceptIncomingCallBehavior behavior = AcceptIncomingCallBehavior.EndCurrent) => session.GetIncomingCallController().Accept(behavior, false);
 
         /// <summary>
         /// Hold and Resume both go through the same hold controller and differ only in the target
         /// HoldState.
         /// </summary>
-        public Task Hold() => session.GetChannel().SetHoldState(Fenlario.NET.Sdk.Modules.EasyCallControl.Types.HoldState.OnHold);
+        public Task Hold() => session.GetHoldController().SetHoldState(Fenlario.NET.Sdk.Modules.EasyCallControl.Types.HoldState.OnHold);
 
-        public Task Resume() => session.GetChannel().SetHoldState(Fenlario.NET.Sdk.Modules.EasyCallControl.Types.HoldState.NotOnHold);
+        public Task Resume() => session.GetHoldController().SetHoldState(Fenlario.NET.Sdk.Modules.EasyCallControl.Types.HoldState.NotOnHold);
     }
 }

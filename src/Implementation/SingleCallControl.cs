@@ -17,40 +17,40 @@ namespace Implementation;
 internal class SingleCallControl : EasyCallBase, ISingleCallControl, IEasyCallControlBase
 {
     private readonly IObservable<bool>                    _callActive;
-    private readonly BehaviorSubject<CallControlSnapshot> _callInfoStateSubject;
-    private readonly IServiceAccessors                    _obj;
+    private readonly BehaviorSubject<CallControlSnapshot> _stateSubject;
+    private readonly IServiceAccessors                    _services;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="SingleCallControl"/> class.
     /// </summary>
-    /// <param name="deviceID">The device identifier.</param>
-    /// <param name="refreshChannel">The refresh channel observable.</param>
-    /// <param name="singalObservable">The observable signal stream.</param>
-    /// <param name="easyCallControlFactory">The call control services.</param>
-    /// <param name="callControlState">The call control state streams.</param>
-    /// <param name="hostTelemetry">The log event stream.</param>
+    /// <param name="connection">The connection of the device.</param>
+    /// <param name="onDisconnect">Emits when the connection is lost.</param>
+    /// <param name="signalObservable">The observable signal stream.</param>
+    /// <param name="services">The call control services.</param>
+    /// <param name="streams">The call control state streams.</param>
+    /// <param name="logger">The log event stream.</param>
     public SingleCallControl
     (
-        IConnection                         deviceID,
-        IObservable<Unit>                   refreshChannel,
-        IObservable<ICallControlSignal>     singalObservable,
-        IServiceAccessors                   easyCallControlFactory,
-        CallControlStreams                  callControlState,
-        ILogEventStream                     hostTelemetry
+        IConnection                         connection,
+        IObservable<Unit>                   onDisconnect,
+        IObservable<ICallControlSignal>     signalObservable,
+        IServiceAccessors                   services,
+        CallControlStreams                  streams,
+        ILogEventStream                     logger
     ) : base
     (
-        deviceID,
-        refreshChannel,
-        singalObservable,
-        easyCallControlFactory,
-        callControlState,
-        hostTelemetry,
+        connection,
+        onDisconnect,
+        signalObservable,
+        services,
+        streams,
+        logger,
         false
     )
     {
-        _obj                   = easyCallControlFactory;
-        _callActive            = callControlState.GetIsCallActiveStream();
-        _callInfoStateSubject  = callControlState.GetStateSubject();
+        _services              = services;
+        _callActive            = streams.GetIsCallActiveStream();
+        _stateSubject          = streams.GetStateSubject();
     }
 
     /// <summary>
@@ -64,16 +64,16 @@ internal class SingleCallControl : EasyCallBase, ISingleCallControl, IEasyCallCo
     public override async Task StartCall()
     {
         // Only a call count of exactly one blocks a new call, so a count of zero goes on to
-        // SetOffHook and reports no error.
-        if( _callInfoStateSubject.Value.GetCallCount() == 1) // if off hook then error
+        // QueueStartCall and reports no error.
+        if( _stateSubject.Value.GetCallCount() == 1) // if off hook then error
         {
             // The error is thrown before any device command is sent, so a rejected call leaves the
             // device untouched.
             throw new FenlarioException("Please end the call before starting a new one.", ErrorType.SdkUsageError);
         }
 
-        await _obj
-            .GetCallControl()
+        await _services
+            .GetCallController()
             .QueueStartCall();
     }
 
@@ -83,8 +83,8 @@ internal class SingleCallControl : EasyCallBase, ISingleCallControl, IEasyCallCo
     {
         // An incoming call is accepted by ending the current one rather than holding it. The false
         // argument is passed where the device handlers pass true.
-        return _obj
-               .GetRegistration()
+        return _services
+               .GetIncomingCallController()
                .Accept(AcceptIncomingCallBehavior.EndCurrent, false);
     }
 }

@@ -14,21 +14,21 @@ namespace App.CallControl {
         readonly MuteController muteController;
         readonly IncomingCallController incomingCallController;
         readonly HoldController holdController;
-        readonly HoldController2 secondaryHoldController;
+        readonly HoldController2 swapController;
         readonly CallStateCoordinator stateCoordinator;
         readonly ILifecycleEvents lifecycleEvents;
 
-        public CallController GetCallControl() => callController;
+        public CallController GetCallController() => callController;
 
-        public MuteController GetCallSignals() => muteController;
+        public MuteController GetMuteController() => muteController;
 
-        public IncomingCallController GetRegistration() => incomingCallController;
+        public IncomingCallController GetIncomingCallController() => incomingCallController;
 
-        public HoldController GetChannel() => holdController;
+        public HoldController GetHoldController() => holdController;
 
-        public HoldController2 GetDiscovery() => secondaryHoldController;
+        public HoldController2 GetSwapController() => swapController;
 
-        public CallStateCoordinator GetConfig() => stateCoordinator;
+        public CallStateCoordinator GetStateCoordinator() => stateCoordinator;
 
         public ILifecycleEvents GetLifecycle() => lifecycleEvents;
 
@@ -46,12 +46,12 @@ namespace App.CallControl {
             this.callController = new CallController(callControl, lockManager, streams.GetStateSubject(), serializer, waitSession);
             this.muteController = new MuteController(callControl, streams.GetStateSubject(), serializer);
             this.holdController = new HoldController(callControl, streams.GetStateSubject(), serializer, waitSession);
-            // Must run after callController is assigned, because GetCallControl() is passed in
+            // Must run after callController is assigned, because GetCallController() is passed in
             // here.
-            this.incomingCallController = new IncomingCallController(callControl, lockManager, streams.GetStateSubject(), GetCallControl(), serializer);
-            this.secondaryHoldController = new HoldController2(streams.GetStateSubject(), serializer);
+            this.incomingCallController = new IncomingCallController(callControl, lockManager, streams.GetStateSubject(), GetCallController(), serializer);
+            this.swapController = new HoldController2(streams.GetStateSubject(), serializer);
             // Must come last, because it reads three controllers that are assigned above.
-            this.stateCoordinator = new CallStateCoordinator(GetCallControl(), GetChannel(), GetCallSignals(), streams.GetStateSubject());
+            this.stateCoordinator = new CallStateCoordinator(GetCallController(), GetHoldController(), GetMuteController(), streams.GetStateSubject());
         }
     }
 }

@@ -33,7 +33,7 @@ namespace App.CallControl
     {
       _signalAsInt = signalAsInt;
       _value = value;
-      _valueChangeType = ValueType2ValueChangeType(valueType);
+      _valueChangeType = ToValueChangeType(valueType);
 
       // Signal numbers with no matching SignalType member map to UnknownSignal, while the raw
       // number is kept for ToString so unknown signals can still be told apart.
@@ -43,7 +43,7 @@ namespace App.CallControl
         _type = SignalType.UnknownSignal;
     }
 
-    private ValueChangeType ValueType2ValueChangeType(HidValueType valueType)
+    private ValueChangeType ToValueChangeType(HidValueType valueType)
     {
       // Matches by member name, ignoring case. If the HidValueType name has no ValueChangeType
       // counterpart, TryParse fails and the default ValueChangeType value is returned.

@@ -44,7 +44,7 @@ namespace App.CallControl
             return queue.ExecuteAsync(() => EndCall(forceRelease));
         }
 
-        public async Task StartCall(bool goOffHook = false)
+        public async Task StartCall(bool skipHookSwitch = false)
         {
             // Starting a call is refused while another call is ringing. Incoming calls have to be
             // accepted or rejected through their own calls.
@@ -58,7 +58,7 @@ namespace App.CallControl
             }
             else if (currentState.GetCallCount() == 0)
             {
-                await GoOffHook(goOffHook);
+                await GoOffHook(skipHookSwitch);
             }
             else
             {
@@ -89,7 +89,7 @@ namespace App.CallControl
             }
             else if (currentState.GetHoldState() == HoldState.NotOnHold)
             {
-                DecrementStateNrOfProgressCalls();
+                DecrementCallCount();
             }
             else
             {
@@ -102,16 +102,16 @@ namespace App.CallControl
             // The lock is taken only when the first call starts. It is held until ResetState ends
             // the last call.
             await callLock.AcquireLockAsync();
-            var holdFlashSignals = skipHookSwitch
+            var awaitedSignals = skipHookSwitch
                 ? Array.Empty<(SignalType SignalType, bool isOn)>()
                 : new[] { (SignalType: SignalType.HookSwitch, isOn: true) };
             // The wait is subscribed and connected before OffHook is sent, so a confirmation
             // signal that arrives straight away is not missed. With skipHookSwitch the signal list
             // is empty.
-            var offHookAndNotOnHold = ObservableOperators.ShareLastAndConnect(signalModule.WaitForSignals(holdFlashSignals));
+            var offHookConfirmed = ObservableOperators.ShareLastAndConnect(signalModule.WaitForSignals(awaitedSignals));
 
             callControlModule.OffHook(true);
-            await offHookAndNotOnHold;
+            await offHookConfirmed;
 
             currentState.SetHoldState(HoldState.NotOnHold);
             currentState.SetMuteState(MuteState.Unmuted);
@@ -158,13 +158,13 @@ namespace App.CallControl
             currentState.SetCallCount(currentState.GetCallCount() - 1);
             callControlStateSubject.OnNext(currentState);
 
-            var holdFlashSignals = withFlash
+            var awaitedSignals = withFlash
                 ? new[] { (SignalType: SignalType.HookSwitch, isOn: true), (SignalType: SignalType.Flash, isOn: true) }
                 : new[] { (SignalType: SignalType.HookSwitch, isOn: true) };
             // The wait is set up before any hook or hold command goes out, so device confirmations
             // that follow those commands are caught. With withFlash set, a Flash signal is awaited
             // as well as HookSwitch.
-            var onHookAndHoldOn = ObservableOperators.ShareLastAndConnect(signalModule.WaitForSignals(holdFlashSignals));
+            var signalsConfirmed = ObservableOperators.ShareLastAndConnect(signalModule.WaitForSignals(awaitedSignals));
 
             if (currentState.GetHoldState() == HoldState.NotOnHold)
             {
@@ -178,11 +178,11 @@ namespace App.CallControl
                 callControlModule.Hold(true);
             }
 
-            await onHookAndHoldOn;
+            await signalsConfirmed;
             callControlStateSubject.OnNext(currentState);
         }
 
-        private void DecrementStateNrOfProgressCalls()
+        private void DecrementCallCount()
         {
             currentState.SetCallCount(currentState.GetCallCount() - 1);
             callControlStateSubject.OnNext(currentState);

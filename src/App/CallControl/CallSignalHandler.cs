@@ -15,32 +15,32 @@ namespace App.CallControl;
 /// </summary>
 internal class CallSignalHandler : CallStateBase
 {
-    private readonly IServiceAccessors _obj;
+    private readonly IServiceAccessors _services;
     private readonly IObservable<ICallControlSignal> _signalObservable;
     private readonly bool _outgoingFlashTriggersTransfer;
-    private readonly ILogEventStream _hostTelemetry;
+    private readonly ILogEventStream _logger;
 
     /// <summary>Initializes a new instance of the <see cref="CallSignalHandler"/> class.</summary>
     /// <param name="callControlState">The subject holding the current <see cref="CallControlSnapshot"/>.</param>
-    /// <param name="easyCallControlFactory">The call control services for actions.</param>
-    /// <param name="singalObservable">Observable of device-originated call control signals.</param>
+    /// <param name="services">The call control services for actions.</param>
+    /// <param name="signalObservable">Observable of device-originated call control signals.</param>
     /// <param name="outgoingFlashTriggersTransfer">
     /// If false, <see cref="SignalType.Flash"/> signals are never accepted.
     /// </param>
-    /// <param name="hostTelemetry">The log event stream.</param>
+    /// <param name="logger">The log event stream.</param>
     public CallSignalHandler
     ( 
         BehaviorSubject<CallControlSnapshot> callControlState,
-        IServiceAccessors               easyCallControlFactory,
-        IObservable<ICallControlSignal> singalObservable, 
+        IServiceAccessors               services,
+        IObservable<ICallControlSignal> signalObservable, 
         bool                            outgoingFlashTriggersTransfer,
-        ILogEventStream                 hostTelemetry
+        ILogEventStream                 logger
     ) : base(callControlState)
     {
-        _obj                            = easyCallControlFactory;
-        _signalObservable               = singalObservable;
+        _services                       = services;
+        _signalObservable               = signalObservable;
         _outgoingFlashTriggersTransfer  = outgoingFlashTriggersTransfer;
-        _hostTelemetry                  = hostTelemetry;
+        _logger                         = logger;
     }
 
     /// <summary>
@@ -82,112 +82,112 @@ internal class CallSignalHandler : CallStateBase
         return _signalObservable
             .Select
             (
-                a => 
+                signal => 
                 {
                     // A signal is ignored when its type and value match an entry that a
                     // SignalWaitSession is currently waiting for. This stops the device's reply to
                     // a host command from being handled as a new button press.
-                    var accept = !currentState.SignalTypes
+                    var accept = !currentState.AwaitedSignals
                                               .Any(types 
-                                                   => types.Item1 == a.Type && types.Item2 == a.Value);
+                                                   => types.Item1 == signal.Type && types.Item2 == signal.Value);
 
                     // This flag is applied after the awaited-signal check, so a Flash is dropped
                     // when the flag is off, even if it was not awaited.
-                    if (a.Type == SignalType.Flash && !_outgoingFlashTriggersTransfer) // options flag overwrites the flash logic all together.
+                    if (signal.Type == SignalType.Flash && !_outgoingFlashTriggersTransfer) // options flag overwrites the flash logic all together.
                     {
                         accept = false; 
                     }
 
-                    return (a, accept);
+                    return (signal, accept);
                 }
             )
-            .TakeUntil(_obj.GetLifecycle().Disconnected);
+            .TakeUntil(_services.GetLifecycle().Disconnected);
     }
 
     /// <summary>
     /// Logs details when a signal is accepted.
     /// </summary>
-    /// <param name="a"></param>
-    private void OnSignalAccepted(ICallControlSignal a) 
+    /// <param name="signal"></param>
+    private void OnSignalAccepted(ICallControlSignal signal) 
     {
-        LogExtensions.LogMessage(_hostTelemetry, $"Accepted signal: {a.Type} [{a.Value}]", LogLevel.Info, StackLayer.NetLib);
+        LogExtensions.LogMessage(_logger, $"Accepted signal: {signal.Type} [{signal.Value}]", LogLevel.Info, StackLayer.NetLib);
     }
 
     /// <summary>
     /// Logs details when a signal is ignored.
     /// </summary>
-    /// <param name="a"></param>
-    private void OnSignalIgnored(ICallControlSignal a)
+    /// <param name="signal"></param>
+    private void OnSignalIgnored(ICallControlSignal signal)
     {
-        LogExtensions.LogMessage(_hostTelemetry, $"Ignored signal: {a.Type} [{a.Value}]", LogLevel.Info, StackLayer.NetLib);
+        LogExtensions.LogMessage(_logger, $"Ignored signal: {signal.Type} [{signal.Value}]", LogLevel.Info, StackLayer.NetLib);
     }
 
     /// <summary>
     /// Handles Hook-Switch signals triggered by the device
     /// </summary>
-    /// <param name="a"></param>
-    private void OnHookSwitchChanged(ICallControlSignal a)
+    /// <param name="signal"></param>
+    private void OnHookSwitchChanged(ICallControlSignal signal)
     {
         // While a call is ringing, going off hook answers it and ends any current call. The early
         // return keeps the off-hook branch below from also starting a new call.
-        if( a.Value && currentState.GetCallActivity() == ConsoleState.Ringing) 
+        if( signal.Value && currentState.GetCallActivity() == ConsoleState.Ringing) 
         {
-            _obj.GetRegistration().Accept(AcceptIncomingCallBehavior.EndCurrent, true);
+            _services.GetIncomingCallController().Accept(AcceptIncomingCallBehavior.EndCurrent, true);
             return;
         }
 
         // Going on hook ends a call only while at least one call exists. An on-hook signal with no
         // calls does nothing.
-        if( !a.Value && currentState.GetCallCount() > 0 )
+        if( !signal.Value && currentState.GetCallCount() > 0 )
         {
-            _obj.GetCallControl().EndCall(true);
+            _services.GetCallController().EndCall(true);
         }
 
-        if( a.Value && currentState.GetCallCount() == 0 )
+        if( signal.Value && currentState.GetCallCount() == 0 )
         {
-            _obj.GetCallControl().QueueStartCall();
+            _services.GetCallController().QueueStartCall();
         }
     }
 
     /// <summary>
     /// Handles Mute signals triggered by the device
     /// </summary>
-    /// <param name="a"></param>
-    private void OnTogglePhoneMuteState(ICallControlSignal a)
+    /// <param name="signal"></param>
+    private void OnTogglePhoneMuteState(ICallControlSignal signal)
     {
-        _obj.GetCallSignals().ToggleMuteAsync(true); 
+        _services.GetMuteController().ToggleMuteAsync(true); 
     }
     
     /// <summary>
     /// Handles Flash signals triggered by the device
     /// </summary>
-    /// <param name="a"></param>
-    private async void OnFlash(ICallControlSignal a)
+    /// <param name="signal"></param>
+    private async void OnFlash(ICallControlSignal signal)
     {
         // A Flash during an incoming call answers it and holds the current call. With two or more
         // calls it swaps them, and otherwise it holds the single call.
         if( currentState.GetCallActivity() == ConsoleState.Ringing )
         {
-            await _obj.GetRegistration().Accept(AcceptIncomingCallBehavior.HoldCurrent, true);
+            await _services.GetIncomingCallController().Accept(AcceptIncomingCallBehavior.HoldCurrent, true);
         }
         else if( currentState.GetCallCount() > 1 )
         {
-            await _obj.GetDiscovery().SwapAsync();
+            await _services.GetSwapController().SwapAsync();
         }
         else
         {
-            await _obj.GetChannel().ToggleHoldState();
+            await _services.GetHoldController().ToggleHoldState();
         }
     }
 
     /// <summary>
     /// A reject signal acts only while a call is ringing, and is dropped in any other state.
     /// </summary>
-    private void OnRejectCallIfPossible(ICallControlSignal a)
+    private void OnRejectCallIfPossible(ICallControlSignal signal)
     {
         if( currentState.GetCallActivity() == ConsoleState.Ringing )
         {
-            _obj.GetRegistration().RejectAsync();
+            _services.GetIncomingCallController().RejectAsync();
         }
     }
 }

@@ -70,31 +70,31 @@ namespace App.CallControl
         /// <inheritdoc />
         public Task EndCall()
         {
-            return _services.GetCallControl().EndCall(false);
+            return _services.GetCallController().EndCall(false);
         }
 
         /// <inheritdoc />
         public Task Mute()
         {
-            return _services.GetCallSignals().SetMuteStateAsync(Fenlario.NET.Sdk.Modules.EasyCallControl.Types.MuteState.Muted);
+            return _services.GetMuteController().SetMuteStateAsync(Fenlario.NET.Sdk.Modules.EasyCallControl.Types.MuteState.Muted);
         }
 
         /// <inheritdoc />
         public Task Unmute()
         {
-            return _services.GetCallSignals().SetMuteStateAsync(Fenlario.NET.Sdk.Modules.EasyCallControl.Types.MuteState.Unmuted);
+            return _services.GetMuteController().SetMuteStateAsync(Fenlario.NET.Sdk.Modules.EasyCallControl.Types.MuteState.Unmuted);
         }
 
         /// <inheritdoc />
         public Task RejectIncomingCall()
         {
-            return _services.GetRegistration().RejectAsync();
+            return _services.GetIncomingCallController().RejectAsync();
         }
 
         /// <inheritdoc />
         public Task<bool> SignalIncomingCall(int ringTimeout = 15000)
         {
-            return _services.GetRegistration().WaitForCallStateAsync(ringTimeout);
+            return _services.GetIncomingCallController().WaitForCallStateAsync(ringTimeout);
         }
 
         /// <inheritdoc />
@@ -118,7 +118,7 @@ namespace App.CallControl
                 throw new FenlarioException(msg, ErrorType.SdkUsageError);
             }
 
-            await _services.GetConfig().SetMuteHoldStateAsync(ongoingCalls, isMuted, isOnHold);
+            await _services.GetStateCoordinator().SetMuteHoldStateAsync(ongoingCalls, isMuted, isOnHold);
         }
     }
 }

@@ -42,7 +42,7 @@ internal class EasyCallControlInstance : ILifecycleEvents
         LogExtensions.LogMessage(_logger, "Teardown complete. Create new Easy Call Control instance to continue usage.", LogLevel.Info, StackLayer.NetLib);
     }
 
-    public void Reset()
+    public void ThrowIfTornDown()
     {
         // This check only guards against use after teardown. On an active instance it does
         // nothing.

@@ -30,15 +30,15 @@ namespace App.CallControl
 
         public Task<System.Reactive.Unit> SetHoldState(HoldState newState)
         {
-            return _asyncQueue.ExecuteAsync(() => _ExecuteEasyCallHold(newState));
+            return _asyncQueue.ExecuteAsync(() => ExecuteHold(newState));
         }
 
         public Task<System.Reactive.Unit> ToggleHoldState()
         {
-            return _asyncQueue.ExecuteAsync(_toggleHoldState);
+            return _asyncQueue.ExecuteAsync(ToggleHold);
         }
 
-        private Task _toggleHoldState()
+        private Task ToggleHold()
         {
             HoldState newState;
             if (currentState.GetHoldState() != HoldState.OnHold)
@@ -49,14 +49,14 @@ namespace App.CallControl
             {
                 newState = HoldState.NotOnHold;
             }
-            return _ExecuteEasyCallHold(newState);
+            return ExecuteHold(newState);
         }
 
         /// <summary>
         /// Sets hold or resume on the device and completes only when the device confirms both the
         /// hook switch and flash signals.
         /// </summary>
-        private async Task _ExecuteEasyCallHold(HoldState newState)
+        private async Task ExecuteHold(HoldState newState)
         {
             if (currentState.GetCallCount() == 0)
             {
@@ -69,7 +69,7 @@ namespace App.CallControl
             // going off hold.
             if (currentState.GetCallCount() > 1 && newState == HoldState.NotOnHold)
             {
-                await _holdActiveCall();
+                await SwapToHeldCall();
                 return;
             }
 
@@ -77,16 +77,16 @@ namespace App.CallControl
             // The shared state is updated and published before the device confirms the change.
             currentState.SetHoldState(newState);
             _controllerContext.OnNext(currentState);
-            var offHook = (newState == HoldState.NotOnHold ? true : false);
-            var onHold = (newState == HoldState.OnHold ? true : false);
-            var command = new List<ValueTuple<SignalType, bool>> {
+            var offHook = newState == HoldState.NotOnHold;
+            var onHold = newState == HoldState.OnHold;
+            var awaitedSignals = new List<ValueTuple<SignalType, bool>> {
                     new ValueTuple<SignalType, bool>(SignalType.HookSwitch, offHook),
                     new ValueTuple<SignalType, bool>(SignalType.Flash, true),
             };
 
             // The signal wait is subscribed before the commands are sent, so confirmations that
             // arrive straight away are not lost.
-            var commandDone = ObservableOperators.ShareLastAndConnect(_signalSession.WaitForSignals(command.ToArray()));
+            var commandDone = ObservableOperators.ShareLastAndConnect(_signalSession.WaitForSignals(awaitedSignals.ToArray()));
 
 
             // The order of commands differs by direction. Hold is sent before hook-off when
@@ -105,7 +105,7 @@ namespace App.CallControl
             await commandDone;
         }
 
-        private async Task _holdActiveCall()
+        private async Task SwapToHeldCall()
         {
             var commandDone = ObservableOperators.ShareLastAndConnect(_signalSession.WaitForSignals(new ValueTuple<SignalType, bool>[] {
                     new ValueTuple<SignalType, bool>(SignalType.HookSwitch, true),

@@ -33,21 +33,21 @@ internal class IncomingCallController : CallStateBase
     /// Accept an incoming call.
     /// </summary>
     /// <param name="behavior">AcceptIncomingCallBehavior to determine what to do with any existing call.</param>
-    /// <param name="replaceExisting">Passed on when starting or ending calls.</param>
+    /// <param name="fromDevice">True when the headset accepts; passed on when starting or ending calls.</param>
     /// <returns>Task</returns>
     /// <exception cref="FenlarioException"></exception>
-    public Task<Unit> Accept(AcceptIncomingCallBehavior behavior, bool replaceExisting)
+    public Task<Unit> Accept(AcceptIncomingCallBehavior behavior, bool fromDevice)
     {
         // Accepting goes through the shared serializer, so it cannot interleave with ringing,
         // rejecting, muting or swapping.
-        return _serializer.ExecuteAsync(() => AcceptCoreAsync(behavior, replaceExisting));
+        return _serializer.ExecuteAsync(() => AcceptCoreAsync(behavior, fromDevice));
     }
     /// <summary>
     /// Reject an incoming call.
     /// </summary>
     /// <returns>Task</returns>
     /// <exception cref="FenlarioException"></exception>
-    public Task<Unit> RejectAsync() => _serializer.ExecuteAsync(Timeout);
+    public Task<Unit> RejectAsync() => _serializer.ExecuteAsync(CreateRejectTask);
     /// <summary>
     /// <para>Initiate waiting for incoming call.</para>
     /// </summary>
@@ -68,7 +68,7 @@ internal class IncomingCallController : CallStateBase
                     // Only this branch sets the outcome from the stream. Errors and completion
                     // without a value both count as a failed wait.
                     task.TrySetResult(success);
-                    Status(ConsoleState.Idle);
+                    SetCallActivity(ConsoleState.Idle);
                 },
                 _ => task.TrySetResult(false),
                 () => task.TrySetResult(false));
@@ -82,7 +82,7 @@ internal class IncomingCallController : CallStateBase
         // The lock is taken before ringing starts. Only the reject and timeout paths release it
         // here.
         await _lockManager.AcquireLockAsync();
-        Status(ConsoleState.Ringing);
+        SetCallActivity(ConsoleState.Ringing);
         _callControl.Ring(true);
         // Returning to Idle ends the wait without a value, which is reported as false. A timeout
         // error is turned into a reject, and the current snapshot is then emitted.
@@ -91,30 +91,30 @@ internal class IncomingCallController : CallStateBase
             .Where(s => s.GetCallActivity() is ConsoleState.Accepted or ConsoleState.Rejected)
             .Take(1)
             .Timeout(TimeSpan.FromMilliseconds(timeoutMs))
-            .Catch<CallControlSnapshot, Exception>(Time)
+            .Catch<CallControlSnapshot, Exception>(RejectOnTimeout)
             .Select(s => s.GetCallActivity() == ConsoleState.Accepted);
     }
-    private async Task AcceptCoreAsync(AcceptIncomingCallBehavior behavior, bool replaceExisting) {
+    private async Task AcceptCoreAsync(AcceptIncomingCallBehavior behavior, bool fromDevice) {
         if (currentState.GetCallActivity() != ConsoleState.Ringing)
         {
             throw new FenlarioException("Cannot accept as there are no incoming calls.", ErrorType.SdkUsageError);
         }
-        Status(ConsoleState.Accepting);
+        SetCallActivity(ConsoleState.Accepting);
         _callControl.Ring(false);
         // A held call or no call at all means there is no active call to end, so the new call is
         // simply started whatever the behavior is.
         if (currentState.GetHoldState() == HoldState.OnHold || currentState.GetCallCount() == 0)
         {
-            await _callController.StartCall(replaceExisting);
+            await _callController.StartCall(fromDevice);
         }
         else if (behavior == AcceptIncomingCallBehavior.EndCurrent)
         {
-            await _callController.EndCall(replaceExisting);
-            await _callController.StartCall(replaceExisting);
+            await _callController.EndCall(fromDevice);
+            await _callController.StartCall(fromDevice);
         }
         else if (behavior == AcceptIncomingCallBehavior.HoldCurrent)
         {
-            await _callController.StartCall(replaceExisting);
+            await _callController.StartCall(fromDevice);
         }
         // Accepted is set after the call work is done. That is the value the ring observable waits
         // for.
@@ -130,30 +130,30 @@ internal class IncomingCallController : CallStateBase
         }
         // Ring off.
         _callControl.Ring(false);
-        Status(ConsoleState.Rejected);
+        SetCallActivity(ConsoleState.Rejected);
         // This releases the lock taken in RingAsync. Both explicit rejection and timeout go
         // through here.
         _lockManager.ReleaseLock();
     }
 
-    private void Status(ConsoleState callStatus)
+    private void SetCallActivity(ConsoleState callStatus)
     {
         currentState.SetCallActivity(callStatus);
         _stateSubject.OnNext(currentState);
     }
 
-    private Task Timeout()
+    private Task CreateRejectTask()
     {
         // The task is returned cold. Running it is left to the serializer.
-        return new Task(TimeoutImpl);
+        return new Task(RejectImpl);
     }
 
-    private void TimeoutImpl()
+    private void RejectImpl()
     {
         Reject();
     }
 
-    private IObservable<CallControlSnapshot> Time(Exception exception)
+    private IObservable<CallControlSnapshot> RejectOnTimeout(Exception exception)
     {
         Reject();
         return Observable.Return(currentState);
