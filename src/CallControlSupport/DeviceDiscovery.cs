@@ -17,23 +17,23 @@ namespace CallControlSupport
     {
         private readonly DeviceRegistry _currentDevices;
         private readonly ILogEventStream _reporter;
-        private readonly DisconnectableCollection<IDevice> _addableCollection;
+        private readonly DisconnectableCollection<IDevice> _devices;
 
-        public DisconnectableCollection<IDevice> Devices => _addableCollection;
+        public DisconnectableCollection<IDevice> Devices => _devices;
 
 
         /// <summary>
         /// Every filter below reads _currentDevices lazily when an event arrives. The field is
         /// assigned at the end of the constructor, before anything subscribes.
         /// </summary>
-        public DeviceDiscovery(IObservable<AttachedConnection> deviceData,
+        public DeviceDiscovery(IObservable<AttachedConnection> attachments,
             ILogEventStream reporter)
         {
             _reporter = reporter;
 
             // Filter out connections we know already about and search the others for child devices
 
-            var devicesNewToSdk = deviceData
+            var devicesNewToSdk = attachments
                 .Where((data) => !_currentDevices.HasConnection(data.Connection.Id))
                 .SelectMany((data) => SearchChildDevices(data));
 
@@ -50,7 +50,7 @@ namespace CallControlSupport
                 sourceOfNewTopLevelDevices.Select((connectionData) => CreateNewDevice(connectionData, connectionsOfExistingDevices, _reporter));
 
             _currentDevices = new DeviceRegistry(deviceSource, _reporter);
-            _addableCollection = _currentDevices.Devices;
+            _devices = _currentDevices.Devices;
         }
 
         private IObservable<ConnectionRecord> SearchChildDevices(AttachedConnection parentData)
@@ -63,14 +63,14 @@ namespace CallControlSupport
 
             // A disconnect is turned into an error so that Amb below drops a lookup still pending
             // when the parent goes away.
-            var thisDeviceShouldDisconnect = disconnectedEvents
+            var parentDisconnected = disconnectedEvents
                 .SelectMany((result) =>
                     Observable.Throw<AttachedDevice>(new Exception(
                         $"Connection with ID {parentData.Connection.Id} disconnected")));
 
             // Waits for name, pid and serial together. Only the pid comes from the child, while
             // vid, transport and descriptor come from the parent.
-            var disconnectResult = ObservableEx.Zip(productName, productId, serialNumber)
+            var deviceRecords = ObservableEx.Zip(productName, productId, serialNumber)
                 .Select((result) =>
                 {
                     var (name, pid, snr) = result;
@@ -89,7 +89,7 @@ namespace CallControlSupport
 
                     return device;
                 })
-                .Amb(thisDeviceShouldDisconnect)
+                .Amb(parentDisconnected)
                 .Catch<AttachedDevice, Exception>((e) =>
                 {
                     // Lookup failures, including disconnects, are logged as warnings and produce
@@ -109,7 +109,7 @@ namespace CallControlSupport
                     return deviceRecord;
                 });
 
-            return disconnectResult;
+            return deviceRecords;
         }
 
         private static IDevice CreateNewDevice(ConnectionRecord data,
@@ -126,7 +126,7 @@ namespace CallControlSupport
             // Matching uses vid, pid and serial through DeviceId, so any later connection of the
             // same physical device is added.
             var secondaryConnections = allKnownConnections
-                .Where((dataPart2) => MatchesSameDevice(data.DeviceInfo, dataPart2.DeviceInfo)).Select<ConnectionRecord, IConnection>((data3) => data3.Connection);
+                .Where((record) => MatchesSameDevice(data.DeviceInfo, record.DeviceInfo)).Select<ConnectionRecord, IConnection>((record) => record.Connection);
            
             // The primary connection always comes first, followed by the secondary connections as
             // they appear.
@@ -177,15 +177,15 @@ namespace CallControlSupport
         }
 
         private ConnectionRecord AddConnectionToDevice(
-            ConnectionRecord connectionParent)
+            ConnectionRecord record)
         {
-            var deviceId = DeviceId.DeviceIdFromData(connectionParent.DeviceInfo.Vid, connectionParent.DeviceInfo.Pid,
-                connectionParent.DeviceInfo.SerialNumber);
+            var deviceId = DeviceId.DeviceIdFromData(record.DeviceInfo.Vid, record.DeviceInfo.Pid,
+                record.DeviceInfo.SerialNumber);
             // Filtered by DeviceIsExisting first, so the device should be found here unless the
             // registry changed in between.
-            var newDevice = _currentDevices.FindDevice(deviceId);
-            ((IConnectionBridge)connectionParent.Connection).AttachDevice(newDevice);
-            return connectionParent;
+            var existingDevice = _currentDevices.FindDevice(deviceId);
+            ((IConnectionBridge)record.Connection).AttachDevice(existingDevice);
+            return record;
         }
     }
 }

@@ -8,13 +8,13 @@ namespace CallControlSupport
 
     {
         /// <summary>
-        /// The parameter named warning is the level and defaults to Info.
+        /// The level defaults to Info.
         /// </summary>
-        public static void LogMessage(this ILogEventStream reporter, string s,
-            LogLevel warning = LogLevel.Info,
+        public static void LogMessage(this ILogEventStream reporter, string message,
+            LogLevel level = LogLevel.Info,
             StackLayer layer = StackLayer.NetLib)
         {
-            reporter.Post(new LogEvent(s, warning, layer));
+            reporter.Post(new LogEvent(message, level, layer));
         }
 
         public static void LogException(this ILogEventStream reporter, Exception e,

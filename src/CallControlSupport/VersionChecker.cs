@@ -16,14 +16,14 @@ namespace CallControlSupport
     internal class VersionChecker
     {
         private readonly SemanticVersion _SDKVersion;
-        private readonly IObservable<SemanticVersion> _deviceConnectorNeedsUpgradeOrUpdate;
+        private readonly IObservable<SemanticVersion> _connectorVersions;
 
         public SemanticVersion SdkVersion => _SDKVersion;
 
         public IObservable<SemanticVersion> ConnectorVersions =>
-            _deviceConnectorNeedsUpgradeOrUpdate;
+            _connectorVersions;
 
-        internal VersionChecker(IObservable<EventReady> evn, ILogEventStream reporter,
+        internal VersionChecker(IObservable<EventReady> readyEvents, ILogEventStream reporter,
             Func<string> overridingSDKVersion = null)
         {
             // The override lets tests supply a version string instead of reading assembly
@@ -43,7 +43,7 @@ namespace CallControlSupport
                 _SDKVersion = new SemanticVersion(0, 0, 0);
             }
 
-            _deviceConnectorNeedsUpgradeOrUpdate = Connect(evn, reporter);
+            _connectorVersions = ReadConnectorVersion(readyEvents, reporter);
             // Subscribing here triggers the shared, replayed sequence at once, so the version line
             // is logged even without any other subscriber.
             ConnectorVersions.Subscribe((conVer) =>
@@ -61,12 +61,12 @@ namespace CallControlSupport
             return str;
         }
 
-        private IObservable<SemanticVersion> Connect(IObservable<EventReady> readyEvent, ILogEventStream reporter)
+        private IObservable<SemanticVersion> ReadConnectorVersion(IObservable<EventReady> readyEvent, ILogEventStream reporter)
         {
             // Only the first ready event counts. If no version is parsed within 1000 ms, or
             // parsing throws, the error is logged and 0.0.0 is emitted. The single value is
             // replayed to later subscribers.
-            var valuesPerCreatedAndDeliverdToAWillingSubscriber = ObservableOperators.ShareReplayAndConnect(readyEvent
+            return ObservableOperators.ShareReplayAndConnect(readyEvent
                 .Take(1).Select((a) => SemanticVersion.Parse(a.Version))
                 .Timeout(TimeSpan.FromMilliseconds(1000))
                 .Catch<SemanticVersion, Exception>((exc) =>
@@ -76,8 +76,6 @@ namespace CallControlSupport
                         ErrorType.InitError));
                     return Observable.Return(new SemanticVersion(0, 0, 0));
                 }), 1);
-
-            return valuesPerCreatedAndDeliverdToAWillingSubscriber;
         }
     }
 }

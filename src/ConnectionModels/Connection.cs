@@ -71,13 +71,13 @@ namespace ConnectionModels
             _device=device;
         }
 
-        public static Connection Create(IConnectionId deviceId, ConnectionType connectionType,
+        public static Connection Create(IConnectionId id, ConnectionType connectionType,
             IHidChannel hidChannel,
             IObservableRequestor requests,
             IObservable<Unit> onDisconnect,
             IConnection parentConnection)
         {
-            return new Connection(deviceId, connectionType, hidChannel, requests, onDisconnect, parentConnection);
+            return new Connection(id, connectionType, hidChannel, requests, onDisconnect, parentConnection);
         }
 
         /// <summary>
