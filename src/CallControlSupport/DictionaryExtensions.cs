@@ -26,16 +26,16 @@ static class DictionaryExtensions
     /// <summary>
     /// A stored null is returned as is. The fallback is used only when the key is missing.
     /// </summary>
-    public static V? GetValueOrDefault<K, V>(this IDictionary<K, V> d, K x, V or)
+    public static V? GetValueOrDefault<K, V>(this IDictionary<K, V> dictionary, K key, V fallback)
     {
-        return d.ContainsKey(x) ? d[x] : or;
+        return dictionary.ContainsKey(key) ? dictionary[key] : fallback;
     }
 
     /// <summary>
-    /// f runs only when the key exists. A missing key returns the fallback without calling f.
+    /// select runs only when the key exists. A missing key returns the fallback without calling it.
     /// </summary>
-    public static T? SelectOrDefault<K, V, T>(this IDictionary<K, V> k, K x, System.Func<V, T?> f, T? or) 
+    public static T? SelectOrDefault<K, V, T>(this IDictionary<K, V> dictionary, K key, System.Func<V, T?> select, T? fallback) 
     {
-        return k.TryGetValue(x, out V value) ? f(value) : or;
+        return dictionary.TryGetValue(key, out V value) ? select(value) : fallback;
     }
 }

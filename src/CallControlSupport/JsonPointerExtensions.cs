@@ -11,12 +11,12 @@ static class JsonPointerExtensions
     /// <summary>
     /// Returns a boolean indicating if the InstanceLocation is at root level
     /// </summary>
-    public static bool IsNotAdditionalProperties(this JsonPointer Type) => !Type.IsAdditionalProperties();
+    public static bool IsNotAdditionalProperties(this JsonPointer pointer) => !pointer.IsAdditionalProperties();
 
     /// <summary>
     ///     Returns a boolean indicating if the InstanceLocation is below additionalProperties
     ///     This is strictly tied to the validation schema and might need to be changed
     ///     if the schema is changed
     /// </summary>
-    public static bool IsAdditionalProperties(this JsonPointer Type) => Type.ToString().StartsWith("#/additionalProperties");
+    public static bool IsAdditionalProperties(this JsonPointer pointer) => pointer.ToString().StartsWith("#/additionalProperties");
 }

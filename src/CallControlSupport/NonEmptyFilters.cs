@@ -10,11 +10,11 @@ static class NonEmptyFilters
     /// Null, empty and whitespace-only strings are dropped. The ! marks the remaining items as
     /// non-null.
     /// </summary>
-    public static IEnumerable<string> WhereNotEmpty(this IEnumerable<string?> e) => e.Where(item => item.IsNotBlank())!;
+    public static IEnumerable<string> WhereNotEmpty(this IEnumerable<string?> items) => items.Where(item => item.IsNotBlank())!;
 
     /// <summary>
     /// Only results whose errors contain visible text are kept.
     /// </summary>
-    public static IEnumerable<EvaluationResults> WhereNotEmpty(this IEnumerable<EvaluationResults> all) =>
-        all.Where(i => i.Message().IsNotBlank());
+    public static IEnumerable<EvaluationResults> WhereNotEmpty(this IEnumerable<EvaluationResults> results) =>
+        results.Where(result => result.Message().IsNotBlank());
 }

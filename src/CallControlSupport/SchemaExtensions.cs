@@ -26,64 +26,64 @@ static class SchemaExtensions
         };
 
     /// <summary>
-    ///     Extracts a std JsonElement from the schema <paramref name="a"/> based on the provided <paramref name="d"/> pointer
+    ///     Extracts a std JsonElement from the schema <paramref name="schema"/> based on the provided <paramref name="pointer"/> pointer
     /// </summary>
-    /// <param name="d">A path to a location in the schema, where the keys are separated by a forward slash ("/")</param>
+    /// <param name="pointer">A path to a location in the schema, where the keys are separated by a forward slash ("/")</param>
     /// <returns>An element if found, or null</returns>
-    public static JsonElement? ResolveElement(this JsonSchema a, JsonPointer d)
+    public static JsonElement? ResolveElement(this JsonSchema schema, JsonPointer pointer)
     {
-        var e = a.ToElement();
+        var element = schema.ToElement();
 
         // The pointer is split into single-segment pointers, and the stack pops them in original
-        // order. This lets a $ref be followed before the next segment is applied. d needs at least
-        // one segment, because Pop on an empty stack throws.
-        var x = d.Segments.Select(segment => JsonPointer.Parse("/" + segment.ToString()));
-        var s = new Stack<JsonPointer>(x.Reverse());
+        // order. This lets a $ref be followed before the next segment is applied. The pointer needs
+        // at least one segment, because Pop on an empty stack throws.
+        var segments = pointer.Segments.Select(segment => JsonPointer.Parse("/" + segment.ToString()));
+        var stack = new Stack<JsonPointer>(segments.Reverse());
 
         do
         {
-            var p = s.Pop();
-            var v = p.Evaluate(e);
+            var step = stack.Pop();
+            var found = step.Evaluate(element);
 
             // A missing segment ends the walk with null.
-            if (v == null) return null;
-            var j = v.Value;
+            if (found == null) return null;
+            var value = found.Value;
 
             // follow a local ref, if exists
-            if (p.ToString().EndsWith("$ref"))
+            if (step.ToString().EndsWith("$ref"))
                 // indirect to another local element
             {
                 // The $ref value must parse as a pointer into this same schema. A target that does
                 // not exist throws instead of returning null.
-                var g = JsonPointer.Parse(j.GetString()!);
-                j = a.ResolvePointer(g);
+                var target = JsonPointer.Parse(value.GetString()!);
+                value = schema.ResolvePointer(target);
             }
 
-            e = j;
-        } while (s.Count > 0);
+            element = value;
+        } while (stack.Count > 0);
 
-        return e;
+        return element;
     }
 
-    public static string? GetStringAt(this JsonSchema s, JsonPointer p)
+    public static string? GetStringAt(this JsonSchema schema, JsonPointer pointer)
     {
-        // For example, p = /anyOf/0 reads /anyOf/0/properties/type_name/const.
-        var x = s.ResolveElement(p.Combine(TypeNameConstPointer));
+        // For example, pointer = /anyOf/0 reads /anyOf/0/properties/type_name/const.
+        var element = schema.ResolveElement(pointer.Combine(TypeNameConstPointer));
 
-        return x is null ? null : x?.GetString();
+        return element is null ? null : element?.GetString();
     }
 
-    public static JsonElement ResolvePointer(this JsonSchema j, JsonPointer p)
-        => p.Evaluate(j.ToElement())!.Value; 
+    public static JsonElement ResolvePointer(this JsonSchema schema, JsonPointer pointer)
+        => pointer.Evaluate(schema.ToElement())!.Value; 
 
-    public static void Validate(this JsonSchema a, JsonElement b)
+    public static void Validate(this JsonSchema schema, JsonElement instance)
     {
-        var v = a.Evaluate(b, Options);
+        var results = schema.Evaluate(instance, Options);
         // Only invalid results throw. The message embeds the full indented error tree.
-        if (!v.IsValid)
-            throw new FenlarioException($"Invalid GNP Mapping: {v.ToErrorMessage(a, b)}", SdkUsageError);
+        if (!results.IsValid)
+            throw new FenlarioException($"Invalid GNP Mapping: {results.ToErrorMessage(schema, instance)}", SdkUsageError);
     }
 
-    public static JsonElement ToElement(this JsonSchema a)
-        => a.ToJsonDocument().RootElement;
+    public static JsonElement ToElement(this JsonSchema schema)
+        => schema.ToJsonDocument().RootElement;
 }

@@ -13,12 +13,12 @@ static class TypeNameExtensions
     /// with "/type_name" appended to it
     /// </summary>
     /// <param name="json">assumed to be valid according to the schema</param>
-    /// <param name="p">location of the element holding the type_name</param>
+    /// <param name="pointer">location of the element holding the type_name</param>
     /// <returns>null if not found or a string containing the type_name</returns>
-    public static string? GetTypeName(this JsonElement json, JsonPointer p)
+    public static string? GetTypeName(this JsonElement json, JsonPointer pointer)
     {
-        // The discriminator is read from the direct child "type_name" of the element at p.
-        var elem = p.Combine(TypeNamePointer).Evaluate(json);
+        // The discriminator is read from the direct child "type_name" of the element at pointer.
+        var elem = pointer.Combine(TypeNamePointer).Evaluate(json);
 
         // A missing member or a non-string value, such as a number, yields null instead of
         // throwing.
