@@ -113,7 +113,7 @@ namespace CallControlSupport
                 return new AttachedConnection
                 {
                     DeviceInfo = info,
-                    Connection = (IConnection)connection
+                    Connection = connection
                 };
             });
         }

@@ -73,7 +73,7 @@ namespace CallControlSupport
             ).Select(attachAndConnection => new AttachedConnection
             {
                 DeviceInfo = attachAndConnection.Item1,
-                Connection = (IConnection)attachAndConnection.Item2
+                Connection = attachAndConnection.Item2
             }).TakeUntil(connection.OnDisconnect);
 
             // The post is sent after the stream is wired up. The empty config write appears to
@@ -90,7 +90,7 @@ namespace CallControlSupport
             var address = attach.GnpAddress;
             var requestor = channelProvider(parent.Requests, address);
             var connectionId = new ChildConnectionId((TransportConnectionId)parent.Id, address);
-            var childConnection = connectionProvider(connectionId, ConnectionType.Indirect, parent.HidChannel, requestor, detach, (IConnection)parent);
+            var childConnection = connectionProvider(connectionId, ConnectionType.Indirect, parent.HidChannel, requestor, detach, parent);
             return Observable.Return(childConnection);
         }
     }

@@ -10,23 +10,23 @@ namespace CallControlSupport
     /// </summary>
     internal static class ByteListParsers
     {
-        public static Func<GnpPacket, List<O>> ToByteList<O>(Func<byte, O> converter)
+        public static Func<GnpPacket, List<T>> ToByteList<T>(Func<byte, T> converter)
         {
-            List<O> helper(GnpPacket x)
+            List<T> parse(GnpPacket packet)
             {
                 // Throws before reading items when the declared count is zero or exceeds the bytes
                 // received.
-                ValidateLength(x);
+                ValidateLength(packet);
 
                 // Skips the length byte and maps only the declared count of items.
-                return x.Payload
+                return packet.Payload
                     .Skip(1)
-                    .Take(x.Payload[0])
+                    .Take(packet.Payload[0])
                     .Select(converter)
                     .ToList();
             }
 
-            return helper;
+            return parse;
         }
 
         /// <summary>

@@ -50,7 +50,7 @@ internal class CallControlSignalSource
             .SelectMany(report =>
                 hidChannel.FindDescriptor(report.UsagePage, report.Usage, ReportType.Input) is { } usage 
                     ? Observable.Return((report: report, type: usage.HidValueType))
-                    : onErrorResult(report))
+                    : LogMissingValueType(report))
             .Where(reportAndValueType => IsActiveRelative(reportAndValueType.report, reportAndValueType.type)
                                          || IsChangedPulse(reportAndValueType.report, reportAndValueType.type))
             .Do(reportAndValueType => lastSeenValues[reportAndValueType.report.Usage] = reportAndValueType.report.Values)
@@ -66,7 +66,7 @@ internal class CallControlSignalSource
         return observable.Select(report => new CallControlSignal(report.report.Usage, report.report.Values[0] > 0, report.type)).Catch<ICallControlSignal, Exception>(exception => { LogExtensions.LogException(_log, exception, StackLayer.NetLib); return Observable.Empty<ICallControlSignal>(); });
     }
 
-    private IObservable<(HidReport report, HidValueType type)> onErrorResult(HidReport report)
+    private IObservable<(HidReport report, HidValueType type)> LogMissingValueType(HidReport report)
     {
         LogExtensions.LogMessage(_log, $"Unable to find HidValueType in descriptor for UsagePage: {report.UsagePage} and Usage: {report.Usage}", LogLevel.Error, StackLayer.NetLib);
         return Observable.Empty<(HidReport report, HidValueType type)>();

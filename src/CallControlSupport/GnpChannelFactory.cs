@@ -33,9 +33,7 @@ namespace CallControlSupport
                 new FenlarioException("Device was suddenly disconnected", ErrorType.DeviceError)));
 
             // RefCount shares one setup among subscribers so the probes are not repeated for each.
-            var deviceSetupResult = Observable.Amb(rootChannel, hidChannelConnectionLost).Publish().RefCount();
-
-            return deviceSetupResult;
+            return Observable.Amb(rootChannel, hidChannelConnectionLost).Publish().RefCount();
 
             IObservable<GnpChannel> CreateGnpChannel(ReportFlags address, int index) =>
                 Observable.Defer(() =>

@@ -43,17 +43,17 @@ namespace CallControlSupport
         public static byte[] ToLengthPrefixed(string value)
         {
             var utf = Encoding.UTF8.GetBytes(value);
-            var aux = new byte[utf.Length + 1];
+            var bytes = new byte[utf.Length + 1];
             // Limit covers the prefix too: at most 55 UTF-8 bytes, not 55 characters.
-            if (aux.Length > 56)
+            if (bytes.Length > 56)
             {
                 throw new FenlarioException("UTF-8 representation out of bounds (56)", ErrorType.SdkUsageError);
             }
 
             // The length fits in one byte because the bound check above caps it at 55.
-            aux[0] = (byte) utf.Length;
-            utf.CopyTo(aux, 1);
-            return aux.ToArray();
+            bytes[0] = (byte) utf.Length;
+            utf.CopyTo(bytes, 1);
+            return bytes;
         }
 
         public static byte[] ToZeroTerminated(string value)
