@@ -140,8 +140,8 @@ namespace App.CallControl
         {
             void OnDone()
             {
-                // Writes the token back first so the lock is released before the next request
-                // reads it.
+                // Releases the token first so the lock is free before the next request asks for
+                // it.
                 gnpLock.Release(lockId, token);
 
                 // The finished head is removed before the next token is asked for, so a grant that
@@ -157,7 +157,7 @@ namespace App.CallControl
                 }
             }
 
-            // A token that arrives with an empty queue is neither used nor written back.
+            // A token that arrives with an empty queue is neither used nor released.
             if (queue.Count > 0)
             {
                 Action<PacketHandler, IObservable<GnpPacket>, CompletionHandler> command = queue[0];
